@@ -1,0 +1,10 @@
+namespace PlatformTools
+{
+    /// <summary>
+    /// Lets a task ask to be repeated.
+    /// </summary>
+    public interface ITaskRepeatFeature : ITask
+    {
+        int IsRepeat();
+    }
+}
