@@ -243,7 +243,7 @@ namespace PlatformTools
 
 							var taskResult = x.Task.Execute();
 							// A cancel flagged during Execute overrides the returned result.
-							x.Task.Executed(x.Canceled ? TaskResult.Canceled : taskResult ? TaskResult.Completed : TaskResult.Abrut);
+							x.Task.Executed(x.Canceled ? TaskResult.Canceled : taskResult ? TaskResult.Success : TaskResult.Fail);
 
 							var repeatFeature = x.Task as ITaskRepeatFeature;
 							// Without the repeat feature, or with a negative value, the task runs

@@ -215,7 +215,7 @@ namespace PlatformTools.ext
 
                         bool result = item.Task.Execute();
 
-                        item.Task.Executed(item.Canceled ? TaskResult.Canceled : (result ? TaskResult.Success : TaskResult.Failure));
+                        item.Task.Executed(item.Canceled ? TaskResult.Canceled : (result ? TaskResult.Success : TaskResult.Fail));
 
                         var feature = item.Task as ITaskRepeatFeature;
                         int repeat = feature != null ? feature.IsRepeat() : -1;

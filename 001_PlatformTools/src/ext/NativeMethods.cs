@@ -1,0 +1,9 @@
+namespace PlatformTools.ext
+{
+    /// <summary>
+    /// The ext controls reach the same Windows API through their own namespace.
+    /// </summary>
+    internal sealed class NativeMethods : PlatformTools.NativeMethods
+    {
+    }
+}

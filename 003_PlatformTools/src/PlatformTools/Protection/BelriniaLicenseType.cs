@@ -1,0 +1,12 @@
+namespace PlatformTools.Protection
+{
+    /// <summary>
+    /// Вид лицензии.
+    /// </summary>
+    public enum BelriniaLicenseType
+    {
+        Demo,
+        ByDeviceType,
+        Universal
+    }
+}
