@@ -76,7 +76,7 @@ namespace PlatformTools
 
 		protected sealed override void DoBeforeRun()
 		{
-			Invoke(base.DoBeforeRun);
+			Invoke(() => base.DoBeforeRun());
 		}
 
 		protected sealed override void DoAfterRun(bool complete)

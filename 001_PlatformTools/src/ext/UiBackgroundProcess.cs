@@ -27,7 +27,7 @@ namespace PlatformTools.ext
             Start();
         }
 
-        protected sealed override void DoBeforeRun() { Invoke(base.DoBeforeRun); }
+        protected sealed override void DoBeforeRun() { Invoke(() => base.DoBeforeRun()); }
 
         protected sealed override void DoAfterRun(bool complete) { Invoke(() => base.DoAfterRun(complete)); }
 
