@@ -91,14 +91,6 @@ namespace BrightIdeasSoftware
             }
         }
 
-        /// <summary>
-        /// Model objects of the shown rows, in order.
-        /// </summary>
-        public IList<object> VisibleObjects
-        {
-            get { return rows.Select(r => r.Model).ToList(); }
-        }
-
         public object SelectedObject
         {
             get { return SelectedIndices.Count > 0 ? rows[SelectedIndices[0]].Model : null; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml;
 
@@ -51,6 +52,7 @@ namespace DeviceWork
             /// Setting it detaches the item from its old parent and appends it to the new one;
             /// null only detaches.
             /// </summary>
+            [Browsable(false)]
             public virtual Item Parent
             {
                 get { return parent; }
@@ -66,6 +68,7 @@ namespace DeviceWork
                 }
             }
 
+            [Browsable(false)]
             public ReadOnlyCollection<Item> Childs
             {
                 get { return childs.AsReadOnly(); }
