@@ -144,11 +144,11 @@ namespace PlatformTools
                 {
                     SelectedIndex = autoResetSelectedIndex ? -1 : index - 1;
                 }
-                else if (selected_index >= tab_items.Count - 1)
+                else if (selected_index > index)
                 {
-                    // A selection on the last tab is moved down one so it stays in range after
-                    // RemoveAt.
-                    selected_index = tab_items.Count - 2;
+                    // A selection after the removed tab moves down one so it stays on the same
+                    // tab after RemoveAt.
+                    selected_index--;
                 }
                 // Clearing Content detaches the control from the content panel before the item is
                 // dropped.

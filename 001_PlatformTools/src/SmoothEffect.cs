@@ -108,7 +108,7 @@ namespace PlatformTools
         {
             get
             {
-                return timer.Enabled;
+                return !timer.Enabled;
             }
         }
         /// <summary>

@@ -87,10 +87,15 @@ int DwmIsCompositionEnabled(int *enabled)
     return 0;
 }
 
-/* Under Mono an HDC from Graphics.GetHdc is the libgdiplus graphics object. */
+/*
+ * Under Mono an HDC from Graphics.GetHdc is the libgdiplus graphics object, which refuses to draw
+ * while its DC is out: the DC is handed back for the fill and taken again (the same pointer).
+ */
 int GdipCreateSolidFill(uint32_t argb, void **brush);
 int GdipFillRectangleI(void *graphics, void *brush, int x, int y, int width, int height);
 int GdipDeleteBrush(void *brush);
+int GdipReleaseDC(void *graphics, void *hdc);
+int GdipGetDC(void *graphics, void **hdc);
 
 uint32_t SetPixel(void *hdc, int x, int y, uint32_t colorRef)
 {
@@ -98,7 +103,10 @@ uint32_t SetPixel(void *hdc, int x, int y, uint32_t colorRef)
     uint32_t argb = 0xFF000000u | ((colorRef & 0xFF) << 16) | (colorRef & 0xFF00) | ((colorRef >> 16) & 0xFF);
     if (GdipCreateSolidFill(argb, &brush) != 0)
         return (uint32_t)-1;
+    void *again = NULL;
+    GdipReleaseDC(hdc, hdc);
     int status = GdipFillRectangleI(hdc, brush, x, y, 1, 1);
+    GdipGetDC(hdc, &again);
     GdipDeleteBrush(brush);
     return status == 0 ? colorRef : (uint32_t)-1;
 }
