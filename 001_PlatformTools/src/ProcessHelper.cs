@@ -162,6 +162,9 @@ namespace PlatformTools
                 if (stdError != null) {
                     // stdError changes only when the child ran to exit; on failure the caller's
                     // value stays.
+                    // HasExited can turn true before the asynchronous readers have reached the end
+                    // of the streams; WaitForExit waits for them.
+                    process.WaitForExit();
                     stdError = stdErrorBuf.ToString();
                 }
             }

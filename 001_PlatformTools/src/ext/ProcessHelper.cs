@@ -77,8 +77,11 @@ namespace PlatformTools.ext
 				// Polls every 200 ms, blocking the calling thread until the child exits.
 				while (!proc.HasExited)
 					Sleep(200);
-				if (stdError != null)
+				if (stdError != null) {
+					// The asynchronous readers may still be draining the streams; WaitForExit waits for them.
+					proc.WaitForExit();
 					stdError = stdErrorBuf.ToString();
+				}
 			} catch {
 				// Failure to start or wait yields int.MinValue instead of an exception.
 				return int.MinValue;
