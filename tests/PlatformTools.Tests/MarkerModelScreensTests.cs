@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -66,9 +67,14 @@ namespace PlatformTools.Tests
                     Command(editor, version.Groups.Single(), "cmAddParam");
                     Assert.Equal(new[] { "VisT", "0", "Wideband", "Версия [0]", "<Без имени>", "<Без имени> (0)", "Narrowband" }, Rows(tree));
 
-                    added.Model = ModelDevice.SE3;
-                    Field<PropertyGrid>(editor, "itemPropertyGrid").Refresh();
-                    tree.RebuildAll(true);
+                    // The grid edits Device.Model by device name, and the tree follows the edit.
+                    tree.SelectedObject = added;
+                    var grid = Field<PropertyGrid>(editor, "itemPropertyGrid");
+                    Assert.Same(added, grid.SelectedObject);
+                    var property = TypeDescriptor.GetConverter(grid.SelectedObject).GetProperties(grid.SelectedObject)["Model"];
+                    property.SetValue(added, property.Converter.ConvertFromString("SE3"));
+                    typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(grid, new object[] { new PropertyValueChangedEventArgs(grid.SelectedGridItem, ModelDevice.VisT) });
                     Assert.Equal("SE3", Rows(tree)[1]);
                     Command(editor, version, "cmRemoveItem");
                     Assert.Empty(added.Wideband.Versions);
