@@ -315,12 +315,6 @@ namespace PlatformTools.Tests
         {
             public readonly List<string> Clicked = new List<string>();
 
-            public void SysCommand(int id)
-            {
-                var m = Message.Create(Handle, 0x0112, new IntPtr(id), IntPtr.Zero);
-                WndProc(ref m);
-            }
-
             protected override IEnumerable<SysMenuCommand> GetSysMenuCommands()
             {
                 yield return new SysMenuCommand((s, e) => Clicked.Add("about"), "About");
@@ -333,16 +327,19 @@ namespace PlatformTools.Tests
         {
             public readonly List<string> Clicked = new List<string>();
 
-            public void SysCommand(int id)
-            {
-                var m = Message.Create(Handle, 0x0112, new IntPtr(id), IntPtr.Zero);
-                WndProc(ref m);
-            }
-
             protected override IEnumerable<SysMenuCommand> GetSysMenuCommands()
             {
                 yield return new SysMenuCommand((s, e) => Clicked.Add("about"), "About");
             }
+        }
+
+        /// <summary>
+        /// Hands the window procedure a WM_SYSCOMMAND, as the system menu does.
+        /// </summary>
+        private static void SysCommand(Form form, int id)
+        {
+            var message = Message.Create(form.Handle, 0x0112, new IntPtr(id), IntPtr.Zero);
+            typeof(Form).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { message });
         }
 
         [Fact]
@@ -354,8 +351,8 @@ namespace PlatformTools.Tests
                 form.Show();
                 extForm.Show();
                 foreach (var id in new[] { 20, 19, 18, 7 })
-                    form.SysCommand(id);
-                extForm.SysCommand(18);
+                    SysCommand(form, id);
+                SysCommand(extForm, 18);
                 Assert.Equal(new[] { "log", "about" }, form.Clicked);
                 Assert.Equal(new[] { "about" }, extForm.Clicked);
             }
