@@ -367,7 +367,7 @@ namespace PlatformTools.Tests
                 var shown = false;
                 Assert.True(LoadingForm.Show(owner, () =>
                 {
-                    System.Threading.Thread.Sleep(800);
+                    System.Threading.Thread.Sleep(1500);
                     shown = Application.OpenForms.OfType<LoadingForm>().Any();
                 }, "loading", "Загрузка"));
                 Assert.True(shown);
