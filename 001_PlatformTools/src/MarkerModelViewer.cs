@@ -38,7 +38,7 @@ namespace PlatformTools
         private ImageList treeImageList;
         /// <summary>
         /// Formatted current readings, keyed by parameter and filled on first request from the
-        /// value column; once added, an entry is never replaced.
+        /// value column; emptied at each current-data Display.
         /// </summary>
         private readonly Dictionary<MarkerModel.Parameter, object> values;
 
@@ -196,6 +196,7 @@ namespace PlatformTools
                 return (x is MarkerModel.Group ? 0 : 2);
             };
 
+            this.values.Clear();
             this.chTreeMsgValue.AspectGetter = delegate(object x)
             {
                 MarkerModel.Parameter item = x as MarkerModel.Parameter;
@@ -210,7 +211,7 @@ namespace PlatformTools
                     return dummy.Columns.First();
                 }
 
-                // Each parameter is read from data once; later repaints reuse the cached string.
+                // Each parameter is read from data once per Display; later repaints reuse the cached string.
                 if (!this.values.ContainsKey(item)) {
                     this.values.Add(item, DeviceMarkerExtension.ReadData(data, item.Index).ToString());
                 }

@@ -70,10 +70,10 @@ namespace PlatformTools
                                 ProtectedData.Unprotect((byte[])tempData, null, DataProtectionScope.CurrentUser));
 
                         //Если значение не записано или вернулось не строковое значение
-                        if ((tempData == null) || !(tempData is string))
+                        // An empty host list means no entries; splitting it would give one empty entry.
+                        if ((tempData == null) || !(tempData is string) || (name == CacheName.Hosts && (string)tempData == ""))
                             throw new InvalidOperationException(); //делаем резет кэша (и будут значения по умолчанию)
 
-                        // An empty stored string splits into one empty entry, not an empty array.
                         cache[name] = (tempData as string).Split(CacheSeparator, StringSplitOptions.None);
                     }
                 }

@@ -69,8 +69,8 @@ namespace PlatformTools
 		public bool IsAlive
 		{
 			// With TPL, worker is set only once ThreadWrapper runs, so this is false until the
-			// pool picks the task up.
-			get { return worker != null && worker.IsAlive; }
+			// pool picks the task up; the pool thread lives on, so the task tells when it ends.
+			get { return worker != null && (task != null ? !task.IsCompleted : worker.IsAlive); }
 		}
 
 		public string ErrorMessage

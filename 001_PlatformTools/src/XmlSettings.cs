@@ -470,7 +470,7 @@ namespace PlatformTools
 				// A member with no stored attribute is reset to its default or null, not left as
 				// it was on the passed instance.
 				if (str != null) fi.SetValue(value, Convert.ChangeType(str, ft));             
-				else if (ft.IsValueType) fi.SetValue(value, Activator.CreateInstance(ft)); // set to default instance of
+				else if (fi.FieldType.IsValueType) fi.SetValue(value, Activator.CreateInstance(fi.FieldType)); // set to default instance of
 				else fi.SetValue(value, null);					   // set default value of value type or NULL reference
             }
 
@@ -486,7 +486,7 @@ namespace PlatformTools
                 Type pt = underlyingType(pi.PropertyType);
 
 				if (str != null) pi.SetValue(value, Convert.ChangeType(str, pt), null);       
-                else if (pt.IsValueType) pi.SetValue(value, Activator.CreateInstance(pt), null); // set to default instance of
+                else if (pi.PropertyType.IsValueType) pi.SetValue(value, Activator.CreateInstance(pi.PropertyType), null); // set to default instance of
 				else pi.SetValue(value, null, null);						// set default value of value type or NULL reference
 			}
 

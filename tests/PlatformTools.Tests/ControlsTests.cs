@@ -308,6 +308,9 @@ namespace PlatformTools.Tests
                     typeof(ToolStripItem).GetMethod("OnMouseEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(label, new object[] { EventArgs.Empty });
                     Assert.True(TestHost.PumpUntil(() => label.Image != first, 2000));
                 }
+                // Dispose takes the freed bitmap off the label, so the strip still paints.
+                Assert.Null(label.Image);
+                form.Refresh();
             }
         }
 

@@ -142,6 +142,9 @@ namespace PlatformTools.Tests
                 Assert.Equal(new[] { "Energy", "Water", "Volume" }, Rows(view));
                 Assert.Equal(new[] { "10.5", "", "7" }, Rows(view, 1).Select(x => x.Replace(',', '.')));
                 form.Refresh();
+                // Each display reads the packet it is given, not the first one shown.
+                Assert.Null(viewer.Display(model, identify, markers[1]));
+                Assert.Equal(new[] { "11.5", "", "5" }, Rows(view, 1).Select(x => x.Replace(',', '.')));
 
                 Assert.Null(viewer.Display(model, identify, markers));
                 Assert.Equal("Часовые показания", Rows(view)[0]);
@@ -168,6 +171,8 @@ namespace PlatformTools.Tests
                 form.Show();
                 Assert.Null(viewer.Display(extModel, new MarkerModelTests.Identify(ModelDevice.VisT, 3), new Marker { Fields = new object[] { 42 } }));
                 Assert.Equal(new[] { "42" }, Rows(Field<TreeListView>(viewer, "treeMsgView"), 1));
+                Assert.Null(viewer.Display(extModel, new MarkerModelTests.Identify(ModelDevice.VisT, 3), new Marker { Fields = new object[] { 43 } }));
+                Assert.Equal(new[] { "43" }, Rows(Field<TreeListView>(viewer, "treeMsgView"), 1));
             }
         }
     }

@@ -69,13 +69,16 @@ namespace PlatformTools.Tests
 
                 var delayed = 0;
                 var started = DateTime.Now;
-                UiBackgroundProcess.DelayExecute(form, () => delayed = Thread.CurrentThread.ManagedThreadId, 200);
+                var delay = UiBackgroundProcess.DelayExecute(form, () => delayed = Thread.CurrentThread.ManagedThreadId, 200);
                 Assert.True(TestHost.PumpUntil(() => delayed != 0));
                 Assert.Equal(ui, delayed);
                 Assert.True(DateTime.Now - started >= TimeSpan.FromMilliseconds(190));
                 var extDelayed = false;
-                ext.UiBackgroundProcess.DelayExecute(null, () => extDelayed = true, 50).Join();
+                var extDelay = ext.UiBackgroundProcess.DelayExecute(null, () => extDelayed = true, 50);
+                extDelay.Join();
                 Assert.True(SpinWait.SpinUntil(() => extDelayed, 2000));
+                // A task's work has ended although its pool thread lives on.
+                Assert.True(TestHost.PumpUntil(() => !delay.IsAlive && !extDelay.IsAlive, 2000));
             }
         }
 

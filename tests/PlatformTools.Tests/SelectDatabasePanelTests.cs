@@ -56,14 +56,24 @@ namespace PlatformTools.Tests
             }
 
             // A new panel offers the remembered server and fills in its login and password.
-            using (dynamic again = create())
+            using (var form = new Form())
             {
-                var hosts = Field<ComboBox>((object)again, "tbHost");
+                var again = create();
+                form.Controls.Add(again);
+                form.Show();
+                var hosts = Field<ComboBox>(again, "tbHost");
                 Assert.Single(hosts.Items);
                 hosts.SelectedIndex = 0;
-                Assert.Equal(TestHost.Setting("PT_DB_PASSWORD"), again.Password);
-                Assert.Equal(TestHost.Setting("PT_DB_LOGIN"), again.Login);
+                Assert.Equal(TestHost.Setting("PT_DB_PASSWORD"), ((dynamic)again).Password);
+                Assert.Equal(TestHost.Setting("PT_DB_LOGIN"), ((dynamic)again).Login);
+
+                // Listing it again with Remember unticked forgets the only server: no entry is left.
+                Field<CheckBox>(again, "checkRemember").Checked = false;
+                Field<Button>(again, "btnNext").PerformClick();
+                Assert.True(TestHost.PumpUntil(() => Field<Panel>(again, "dbsPanel").Visible));
             }
+            using (var forgotten = create())
+                Assert.Empty(Field<ComboBox>(forgotten, "tbHost").Items);
         }
 
         [Fact]

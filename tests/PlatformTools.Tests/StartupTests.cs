@@ -103,6 +103,7 @@ namespace PlatformTools.Tests
             public string Title { get; set; }
             public double? Zoom { get; set; }
             public bool Maximized;
+            public int? Left;
         }
 
         [Fact]
@@ -140,6 +141,12 @@ namespace PlatformTools.Tests
                 Assert.Equal("Main", window.Title);
                 Assert.Equal(1.5, window.Zoom);
                 Assert.True(window.Maximized);
+                // A member with no stored value takes its declared type's default: null for a Nullable.
+                foreach (var empty in new[] { again.DeserializeObject<Window>("missing"), new ext.XmlSettings(true).DeserializeObject<Window>("missing") })
+                {
+                    Assert.Null(empty.Zoom);
+                    Assert.Null(empty.Left);
+                }
                 Assert.Equal(new byte[0], again.GetKeyRaw("missing"));
                 Assert.Equal(7, again.GetKeyInt("server/host", 7));
                 Assert.Equal("none", again.GetKeyString("server/user", "none"));
@@ -214,11 +221,13 @@ namespace PlatformTools.Tests
             Assert.True(universal.TestAllLicensed);
             Assert.Equal(0, universal.GetCountDevice(5));
 
-            foreach (var broken in new[] { "not a licence", "<root><Devices><Device AtrDeviceType=\"300\" AtrDeviceCount=\"1\" /></Devices></root>" })
+            foreach (var broken in new[] { "not a licence", "<root><Devices><Device AtrDeviceType=\"12\" AtrDeviceCount=\"4\" /><Device AtrDeviceType=\"300\" AtrDeviceCount=\"1\" /></Devices></root>" })
             {
+                // A refused text grants nothing, not even the entries read before the fault.
                 var demo = new BelriniaLisenseInfo(broken);
                 Assert.Equal(BelriniaLicenseType.Demo, demo.Type);
                 Assert.False(demo.Loaded);
+                Assert.Equal(0, demo.GetCountDevice(12));
             }
             Assert.Equal(BelriniaLicenseType.Demo, new BelriniaLisenseInfo().Type);
         }

@@ -115,6 +115,7 @@ namespace PlatformTools.ext
 
       if (null == backBuffer) return;
       // Освобождаем ресурс "заднего буфера".
+      label.Image = null;
       backBuffer.Dispose();
       backBuffer = null;
     }
@@ -131,7 +132,7 @@ namespace PlatformTools.ext
       using (var g = Graphics.FromImage(backBuffer))
         g.DrawImage(ConfigShared.Resources.logo_blink, new Point(blinkOffset, 0));
       
-      // The label keeps pointing at this bitmap, so Dispose frees the image the label is showing.
+      // The label shows this bitmap until Dispose takes it off the label and frees it.
       label.Image = backBuffer;
     }
 

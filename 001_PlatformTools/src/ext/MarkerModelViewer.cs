@@ -31,8 +31,8 @@ namespace PlatformTools.ext
         }
 
         /// <summary>
-        /// Entries are only ever added, so a parameter keeps its first read text for the life of
-        /// the control, across Display calls.
+        /// Emptied at each current-data Display, so a parameter keeps its first read text only
+        /// for the repaints of that display.
         /// </summary>
         private readonly Dictionary<MarkerModel.Parameter, object> values;
 
@@ -111,6 +111,7 @@ namespace PlatformTools.ext
                 return item != null ? (int)GetArchiveTreeItem(item) : x is MarkerModel.Group ? 0 : 2;
             };
 
+            values.Clear();
             chTreeMsgValue.AspectGetter = delegate(object x)
             {
                 var param = x as MarkerModel.Parameter;

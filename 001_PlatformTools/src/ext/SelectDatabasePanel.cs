@@ -54,7 +54,8 @@ namespace PlatformTools.ext
                     foreach (CacheName cn in EnumHelper<CacheName>.Values())
                     {
                         var hash = rk.GetValue(EnumHelper<CacheName>.Name(cn), null);
-                        if ((hash == null) || (!(hash is string)))
+                        // An empty host list means no entries; splitting it would give one empty entry.
+                        if ((hash == null) || (!(hash is string)) || (cn == CacheName.Hosts && (string)hash == ""))
                             throw new InvalidOperationException();
                         this.cache[cn] = ((string)hash).Split(CacheSeparator, StringSplitOptions.None);
                         // Stored passwords are DPAPI-protected for the current user. Entries that

@@ -64,7 +64,7 @@ namespace PlatformTools.ext
         }
 
         //===============
-        public bool IsAlive { get { return worker != null && worker.IsAlive; } }
+        public bool IsAlive { get { return worker != null && (task != null ? !task.IsCompleted : worker.IsAlive); } }
 
         public String ErrorMessage { get; private set; }
 

@@ -426,8 +426,8 @@ namespace PlatformTools.ext
             if (path.IndexOf(SEPARATOR_ATTR) >= 0)
                 throw new ArgumentException("Attribute not supperted for deserialization");
             Type typeOfObject = value.GetType();
-            // Unwraps Nullable<T> so ChangeType converts to T, but a missing value then sets
-            // default(T), not null.
+            // Unwraps Nullable<T> so ChangeType converts to T; a missing value takes the default
+            // of the declared type, which is null for Nullable<T>.
             Func<Type, Type> lambda = t =>
             {
                 if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))
@@ -442,8 +442,8 @@ namespace PlatformTools.ext
 
                 if (rawValue != null)
                     field.SetValue(value, Convert.ChangeType(rawValue, typeOfField));
-                else if (typeOfField.IsValueType)
-                    field.SetValue(value, Activator.CreateInstance(typeOfField));
+                else if (field.FieldType.IsValueType)
+                    field.SetValue(value, Activator.CreateInstance(field.FieldType));
                 else
                     field.SetValue(value, null);
             }
@@ -458,8 +458,8 @@ namespace PlatformTools.ext
 
                 if (rawValue != null)
                     property.SetValue(value, Convert.ChangeType(rawValue, typeOfField), null);
-                else if (typeOfField.IsValueType)
-                    property.SetValue(value, Activator.CreateInstance(typeOfField), null);
+                else if (property.PropertyType.IsValueType)
+                    property.SetValue(value, Activator.CreateInstance(property.PropertyType), null);
                 else
                     property.SetValue(value, (object)null, null);
             }

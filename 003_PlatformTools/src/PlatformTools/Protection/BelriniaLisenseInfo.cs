@@ -114,6 +114,7 @@ namespace PlatformTools.Protection
 			}
 			catch
 			{
+				devscount.Clear();
 				type = BelriniaLicenseType.Demo;
 			}
 		}
