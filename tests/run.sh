@@ -6,6 +6,8 @@ export MONO_IOMAP=all
 # The database tests log in to the server that tests/db.sh starts on this machine.
 export PT_DB_HOST="${PT_DB_HOST:-localhost}" PT_DB_PORT="${PT_DB_PORT:-5432}"
 export PT_DB_LOGIN="${PT_DB_LOGIN:-platformtools}" PT_DB_PASSWORD="${PT_DB_PASSWORD:-platformtools}"
+# mscorlib asks the loader for ole32.dll: the taskbar stand-in libole32.so is found on this path.
+export LD_LIBRARY_PATH="$PWD/tests/PlatformTools.Tests/bin/Debug/net48${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 dotnet build PlatformTools.slnx -nologo -v q
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 out=$(mktemp)

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using PlatformTools.Controls;
 using Xunit;
@@ -429,6 +430,30 @@ namespace PlatformTools.Tests
                 ext.VistaSecurity.SetButtonIconUAC(button);
                 Assert.Equal(FlatStyle.System, button.FlatStyle);
                 Assert.Equal(" ", button.Text);
+            }
+        }
+
+        [Fact]
+        public void TaskbarTakesProgressAndState()
+        {
+            using (var form = new Form())
+            {
+                form.Show();
+                // Mono's COM wrapper hands its last Release to the context it was made under, and
+                // the Forms context is gone when the test domain unloads: the shared taskbar
+                // wrapper is made outside it.
+                var context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                try
+                {
+                    ext.VistaTaskbar.SetValue(form, 2.7, 10);
+                    ext.VistaTaskbar.SetState(form, ext.VistaTaskbar.States.Error);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(context);
+                }
+                Assert.Throws<IndexOutOfRangeException>(() => ext.VistaTaskbar.SetValue(form, -1, 10));
             }
         }
     }
