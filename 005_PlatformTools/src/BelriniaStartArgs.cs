@@ -18,12 +18,11 @@ namespace PlatformTools
             foreach (var e in startArgs)
             {
                 if (string.IsNullOrWhiteSpace(e)) continue;
-                // Splitting on '=' drops empty pieces, so "=x" yields key "x", and anything after
-                // a second '=' is ignored ("a=b=c" gives "b").
-                var p = e.Trim().Split("=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                // The key is not trimmed here, but lookups trim their key, so a key written as
-                // "key =v" cannot be found.
-                var key = p[0];
+                // Splitting on the first '=' only drops empty pieces, so "=x" yields key "x", and
+                // the value keeps any further '=' ("a=b=c" gives "b=c").
+                var p = e.Trim().Split("=".ToCharArray(), 2, StringSplitOptions.RemoveEmptyEntries);
+                // Trimmed like the lookup key, so "key =v" is found as "key".
+                var key = p[0].Trim();
                 if (string.IsNullOrWhiteSpace(key)) continue;
                 // A key with no value is still stored, with an empty string rather than null, so
                 // it counts as present.

@@ -82,10 +82,11 @@ namespace PlatformTools.Tests
         [Fact]
         public void StartArgsFollowTheirParsingRules()
         {
-            var args = new Args("=x", "a=b=c", "key =v", "flag", "off=FALSE", "no=no", "n=12a", "n2= 7", "dup=1", "dup=2", "Case=1", " ");
+            var args = new Args("=x", "a=b=c", "data=QQ==", "key =v", "flag", "off=FALSE", "no=no", "n=12a", "n2= 7", "dup=1", "dup=2", "Case=1", " ");
             Assert.Equal(string.Empty, args.Get("x"));
-            Assert.Equal("b", args.Get("a"));
-            Assert.Null(args.Get("key"));
+            Assert.Equal("b=c", args.Get("a"));
+            Assert.Equal("QQ==", args.Get("data"));
+            Assert.Equal("v", args.Get("key"));
             Assert.True(args.Bool("flag"));
             Assert.False(args.Bool("off"));
             Assert.True(args.Bool("no"));
