@@ -181,7 +181,7 @@ namespace DeviceTools
                   case 0xBB:
                     ret = new PulsarWork.Pulsar_2_8_NS();
                     break;
-                  case -0x135:
+                  case 0x135:
                     ret = new PulsarWork.NarrowbandReceiver();
                     break;
                   case 0x138:

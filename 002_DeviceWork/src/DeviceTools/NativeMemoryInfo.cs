@@ -55,8 +55,8 @@ namespace DeviceTools
                 throw new InvalidOperationException("MemorySpy is not initialized");
 
             StringBuilder sb = new StringBuilder();
-            // Indexes hands out the live key collection after the lock is released, so allocations
-            // made during this loop can break the enumeration.
+            // Indexes hands out a copy of the keys taken under the lock, so allocations made during
+            // this loop leave the enumeration intact.
             foreach (int index in memSpy.Indexes)
             {
                 MemorySpy.Block b = memSpy[index];
@@ -199,7 +199,7 @@ namespace DeviceTools
                 {
                     lock (this)
                     {
-                        return blocks.Keys;
+                        return blocks.Keys.ToArray();
                     }
                 }
             }

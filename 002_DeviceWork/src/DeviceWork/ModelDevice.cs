@@ -88,7 +88,7 @@ namespace DeviceWork
         public const int ModemPulsar4K = 0xE4;
         public const int PulsarRadioUSB = 0xC4;
         public const int Pulsar_2_8_NS = 0xBB;
-        public const int NarrowbandReceiver = -0x135;
+        public const int NarrowbandReceiver = 0x135;
         public const int NarrowbandTransmitter = 0x138;
         public const int Multical601 = 0x83;
         public const int Multical66 = 0x96;

@@ -237,7 +237,7 @@ namespace DeviceWork
 
         /// <summary>
         /// Reads the archive, then keeps asking for whatever is missing up to DateEnd until nothing
-        /// more is due.
+        /// more is due or the meter returns nothing more.
         /// </summary>
         void ReadedArhiv()
         {
@@ -312,17 +312,19 @@ namespace DeviceWork
                         }
                     }
 
-                    // The loop ends only when a pass finds no gaps, so a driver that keeps
-                    // returning the same last record would keep it looping.
+                    // The loop ends when a pass finds no gaps, or when a follow-up read brings no
+                    // records: the meter has none for the gap, so asking again would not close it.
                     if (nextRead)
                     {
                         dev.GetArhPars(list.ToArray());
+                        nextRead = false;
                         for (int i = 0; i < list.Count; i++)
                         {
                             ArrayList t = list[i].vals as ArrayList;
-                            if (t != null)
+                            if (t != null && t.Count > 0)
                             {
                                 ((ArrayList)arhivparvals[i].vals).AddRange(t);
+                                nextRead = true;
                             }
                         }
                     }
