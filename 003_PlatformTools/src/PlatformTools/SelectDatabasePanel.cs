@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.ComponentModel;
+using System.Security.Cryptography;
 using Microsoft.Win32;
 using Utils;
 using Storgs;
@@ -33,7 +34,11 @@ namespace PlatformTools
 					foreach( CacheName c in EnumHelper<CacheName>.Values() )
 					{
 						value = key.GetValue( EnumHelper<CacheName>.Name( c ), null );
-						if( value == null || !(value is string) )
+						// Passwords are kept DPAPI-encrypted for the current user.
+						if( c == CacheName.Passwords && value is byte[] )
+							value = Encoding.UTF8.GetString( ProtectedData.Unprotect( (byte[])value, null, DataProtectionScope.CurrentUser ) );
+						// An empty host list means no entries; splitting it would give one empty entry.
+						if( value == null || !(value is string) || ( c == CacheName.Hosts && (string)value == "" ) )
 							throw new InvalidOperationException();
 						cache[ c ] = ( value as string ).Split( CacheSeparator, StringSplitOptions.None );
 					}
@@ -187,6 +192,10 @@ namespace PlatformTools
 						}
 					}
 
+					// The host list follows the cache, so an item's index stays its cache index.
+					tbHost.Items.Clear();
+					tbHost.Items.AddRange( cache[ CacheName.Hosts ] );
+
 					try {
 						var key = Registry.CurrentUser.OpenSubKey( CacheRegistryKey, true );
 						if( key == null )
@@ -199,7 +208,12 @@ namespace PlatformTools
 									if( i != cache[ c ].Length - 1 )
 										value.Append( CacheSeparator[ 0 ] );
 								}
-								key.SetValue( Enum.GetName( typeof( CacheName ), c ), value.ToString() );
+								if( c == CacheName.Passwords )
+									key.SetValue( Enum.GetName( typeof( CacheName ), c ),
+										ProtectedData.Protect( Encoding.UTF8.GetBytes( value.ToString() ), null, DataProtectionScope.CurrentUser ),
+										RegistryValueKind.Binary );
+								else
+									key.SetValue( Enum.GetName( typeof( CacheName ), c ), value.ToString() );
 							}
 						}
 						finally { key.Close(); }

@@ -55,7 +55,7 @@ namespace PlatformTools
 				else 
 				{ 
 					curVal += curVal < toValue1 ? speed1 : -speed1; 
-					this.property.SetValue(component, curVal, null); 
+					this.property.SetValue(component, Convert.ChangeType(curVal, this.property.PropertyType), null); 
 				} 
 			}; 
 			timer.Enabled = true;

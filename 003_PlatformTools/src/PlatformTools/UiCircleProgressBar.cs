@@ -93,7 +93,7 @@ namespace PlatformTools
                         var preientBrush = brushBorder;
                         if (time < 1000) preientBrush = new SolidBrush(GraphicHelper.ShiftColor(backgroundColor, backColor, time * 100 / 1000));
 
-                        var text = string.Format("{0}%", this.progress.X * 100 / this.progress.Y);
+                        var text = string.Format("{0}%", (long)this.progress.X * 100 / this.progress.Y);
                         var size = g.MeasureString(text, this.PrecentFont);
                         g.DrawString(text, this.PrecentFont, preientBrush, this.size / 2 - size.Width / 2, this.size / 2 - size.Height / 2);
                     }

@@ -17,6 +17,8 @@ namespace PlatformTools
 		private Action<bool> afterRunProc;
 		private Action executeProc;
 		private Action beforeRunProc;
+		// Set by Stop; a task that the pool had not begun yet then skips Run.
+		private bool stopRequested;
 
 		protected UiPureProcess( string name, bool useTasks )
 		{
@@ -58,7 +60,8 @@ namespace PlatformTools
 			Start();
 		}
 
-		public bool IsAlive { get { return worker != null && worker.IsAlive; } }
+		// In task mode alive from Start, even before the pool picks the task up, until it ends.
+		public bool IsAlive { get { return task != null ? task.Status != TaskStatus.Created && !task.IsCompleted : worker.IsAlive; } }
 
 		protected virtual void Run()
 		{
@@ -75,18 +78,24 @@ namespace PlatformTools
 		{
 			var isTask = task != null;
 			if( isTask )
-				worker = Thread.CurrentThread;
+				lock( this )
+					worker = Thread.CurrentThread;
 			if( threadName != null ) {
 				if( worker.Name == null )
 					worker.Name = threadName.Trim();
 				if( isTask )
-					Debug.Print( "Задача '{0}' ({1}) запущена!", worker.Name, task.Id );
+					Debug.Print( "Задача '{0}' ({1}) запущена!", threadName, task.Id );
 			}
 			DoBeforeRun();
-			var complete = false;
+			// Interrupted until Run returns; a Stop that came before the task began skips Run.
+			var complete = true;
 			try
 			{
-				Run();
+				if( !stopRequested )
+				{
+					Run();
+					complete = false;
+				}
 			}
 			catch( ThreadAbortException )
 			{ complete = true; }
@@ -119,11 +128,26 @@ namespace PlatformTools
 		{
 			if( !IsAlive || !BeforeStopRequest() )
 				return;
+			Thread target;
+			lock( this )
+			{
+				stopRequested = true;
+				target = worker;
+			}
+			if( target == null )
+			{
+				if( wait )
+					Join();
+				return;
+			}
 			if( Application.MessageLoop )
 			{
 				var stopper = new UiPureProcess( () => worker.Abort(), null, null, "BkgThreadAbort", true );
 				if( wait )
+				{
 					stopper.Join();
+					Join();
+				}
 			}
 			else
 			{
@@ -167,7 +191,7 @@ namespace PlatformTools
 			Start();
 		}
 
-		protected sealed override void DoBeforeRun() { Invoke( base.DoBeforeRun ); }
+		protected sealed override void DoBeforeRun() { Invoke( () => base.DoBeforeRun() ); }
 		protected sealed override void DoAfterRun( bool complete ) { Invoke( () => base.DoAfterRun( complete ) ); }
 
 		private void CheckContext( Control invokeContext )

@@ -323,7 +323,8 @@ namespace PlatformTools
                 return t;
             };
             // Every public instance field is assigned. A missing attribute resets a value type to
-            // its default and a reference type to null, so values set before the call are lost.
+            // its default (null for Nullable<T>) and a reference type to null, so values set
+            // before the call are lost.
             foreach (var fieldInfo in type.GetFields(FIELD_SERACH_MASK))
             {
                 var item = this[path + SEPARATOR_ATTR + StringHelper.LowerFirstChar(fieldInfo.Name)];
@@ -332,7 +333,7 @@ namespace PlatformTools
                 // Convert.ChangeType uses the current culture and throws on text it cannot
                 // convert. Enum fields cannot be converted this way.
                 if (item != null) fieldInfo.SetValue(value, Convert.ChangeType(item, checkType));
-                else if (checkType.IsValueType) fieldInfo.SetValue(value, Activator.CreateInstance(checkType));
+                else if (fieldInfo.FieldType.IsValueType) fieldInfo.SetValue(value, Activator.CreateInstance(fieldInfo.FieldType));
                 else fieldInfo.SetValue(value, null);
             }
             foreach (var propertyInfo in type.GetProperties(FIELD_SERACH_MASK))
@@ -343,7 +344,7 @@ namespace PlatformTools
                 var checkType = typeResolver(propertyInfo.PropertyType);
 
                 if (item != null) propertyInfo.SetValue(value, Convert.ChangeType(item, checkType), null);
-                else if (checkType.IsValueType) propertyInfo.SetValue(value, Activator.CreateInstance(checkType), null);
+                else if (propertyInfo.PropertyType.IsValueType) propertyInfo.SetValue(value, Activator.CreateInstance(propertyInfo.PropertyType), null);
                 else propertyInfo.SetValue(value, null, null);
             }
             return value;
