@@ -8,7 +8,7 @@ namespace PlatformTools
     {
         public BaseControl()
         {
-            if (DesignMode)
+            if (InDesignMode)
                 return;
 
             BackColor = Color.FromArgb(238, 241, 242);

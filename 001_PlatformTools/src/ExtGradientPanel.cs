@@ -111,6 +111,8 @@ namespace PlatformTools
             // differs.
             gradientSize = new Size(Width, Height);
 
+            if (gradientBrush != null)
+                gradientBrush.Dispose();
             gradientBrush = new LinearGradientBrush(from, to, fromColor, toColor);
 
             if (repaint)

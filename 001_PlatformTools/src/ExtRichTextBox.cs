@@ -43,6 +43,8 @@ namespace PlatformTools
 		public bool SaveScrollState()
 		{
 			// Stops at the first failure, so a false result may leave the horizontal slot unsaved.
+			// Both slots are emptied first, so an unsaved bar is not restored from older values.
+			Array.Clear(savedScrollInfo, 0, savedScrollInfo.Length);
 			for (int i = 0; i < scrollBars.Length; i++)
 				if (!SaveScrollState(i))
 					return false;

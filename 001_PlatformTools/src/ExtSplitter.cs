@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -12,7 +13,8 @@ namespace PlatformTools
 
 		public ExtSplitter()
 		{
-			fillAlpha = DesignMode ? 255 : 0;
+			// DesignMode is still false in a constructor; the LicenseManager knows.
+			fillAlpha = LicenseManager.UsageMode == LicenseUsageMode.Designtime ? 255 : 0;
 			mainColor = SystemColors.Control;
 			BackColor = SystemColors.ControlDark;
 			DoubleBuffered = true;
@@ -57,10 +59,12 @@ namespace PlatformTools
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			e.Graphics.FillRectangle(new SolidBrush(mainColor), 0, 0, Width, Height);
+			using (var brush = new SolidBrush(mainColor))
+				e.Graphics.FillRectangle(brush, 0, 0, Width, Height);
 			// The fill is inset by Padding.All on every side, e.g. a width of 6 with padding 1
 			// fills 4.
-			e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(fillAlpha, BackColor)), Padding.All, Padding.All, Width - Padding.All * 2, Height - Padding.All * 2);
+			using (var brush = new SolidBrush(Color.FromArgb(fillAlpha, BackColor)))
+				e.Graphics.FillRectangle(brush, Padding.All, Padding.All, Width - Padding.All * 2, Height - Padding.All * 2);
 			base.OnPaint(e);
 		}
 

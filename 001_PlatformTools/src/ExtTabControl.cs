@@ -707,7 +707,8 @@ namespace PlatformTools
 
                 if (Owner.selected_index >= 0 && Owner.tab_items[Owner.selected_index] == this)
                 {
-                    g.FillPolygon(new LinearGradientBrush(new Point(0, 0), new Point(0, size.Height + 4), GradientColor, GradientColor2), shape);
+                    using (var gradient = new LinearGradientBrush(new Point(0, 0), new Point(0, size.Height + 4), GradientColor, GradientColor2))
+                        g.FillPolygon(gradient, shape);
                 }
                 else
                 {
@@ -946,9 +947,9 @@ namespace PlatformTools
             int finded = -1;
             for (int i = 0; i < tab_items.Count; ++i)
             {
-                // Hit testing waits until every tab has been laid out by a paint; until then no
-                // tab is hovered.
-                if (!tab_items[i].Initialized) return finded;
+                // Hit testing waits until every shown tab has been laid out by a paint; until then
+                // no tab is hovered. A hidden tab is never laid out.
+                if (!tab_items[i].Initialized && tab_items[i].State != TabObjectState.Hidden) return finded;
             }
             Func<int, bool> hp = index =>
             {

@@ -135,9 +135,8 @@ namespace PlatformTools
             if (envVars != null) {
                 foreach (string pair in envVars.Keys) {
                     // EnvironmentVariables starts as a copy of this process's environment, so a
-                    // name already present makes Add throw. This happens outside the try, so the
-                    // exception reaches the caller.
-                    process.StartInfo.EnvironmentVariables.Add(pair, envVars[pair]);
+                    // name already present takes the given value.
+                    process.StartInfo.EnvironmentVariables[pair] = envVars[pair];
                 }
             }
             
@@ -170,10 +169,12 @@ namespace PlatformTools
             }
             catch
             {
+                process.Dispose();
                 return Int32.MinValue;
             }
 
-            return process.ExitCode;
+            using (process)
+                return process.ExitCode;
         }
 
         /// <summary>
@@ -198,7 +199,7 @@ namespace PlatformTools
             
             if (envVars != null) {
                 foreach (string pair in envVars.Keys) {
-                    process.StartInfo.EnvironmentVariables.Add(pair, envVars[pair]);
+                    process.StartInfo.EnvironmentVariables[pair] = envVars[pair];
                 }
             }
 
@@ -209,6 +210,11 @@ namespace PlatformTools
             catch
             {
                 // Нет дествий.
+            }
+            finally
+            {
+                // The child runs on; only this object's handle is released.
+                process.Dispose();
             }
 
             return false;

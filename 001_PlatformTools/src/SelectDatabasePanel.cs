@@ -364,6 +364,11 @@ namespace PlatformTools
                         }
                     }
 
+                    // The host list is rebuilt from the cache, so an item's index stays its cache
+                    // index after an entry is added or removed.
+                    tbHost.Items.Clear();
+                    tbHost.Items.AddRange(cache[CacheName.Hosts]);
+
                     //Пытаемся записать данные в реестр
                     try
                     {

@@ -95,9 +95,10 @@ namespace PlatformTools
                         onDone();
                     return;
                 }
-                // Moves one step toward the target per tick, in either direction.
+                // Moves one step toward the target per tick, in either direction. Small integer
+                // types add up to int, so the sum goes back to the property's type.
                 now += (now < to) ? step : -step;
-                property.SetValue(component, now, null);
+                property.SetValue(component, Convert.ChangeType(now, property.PropertyType), null);
             };
             timer.Enabled = true;
         }

@@ -55,12 +55,14 @@ namespace PlatformTools
 			if (task == null)
 				throw new ArgumentNullException("task");
 
-			// A task already pending or active is not queued a second time.
-			if (ContainsTask(task))
-				return;
-
+			// A task already pending or active is not queued a second time; the check and the add
+			// share one lock, so two threads cannot both add it.
 			lock (pendingTasks)
+			{
+				if (ContainsTask(task))
+					return;
 				pendingTasks.Add(new TaskItem(task, this));
+			}
 
 			wakeup.Set();
 		}

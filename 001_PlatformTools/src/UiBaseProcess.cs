@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 
 using TPLTask = System.Threading.Tasks.Task;
+using TPLTaskStatus = System.Threading.Tasks.TaskStatus;
 
 namespace PlatformTools
 {
@@ -31,6 +32,10 @@ namespace PlatformTools
 		private readonly Action<bool> afterRunProc;
 		private readonly Action executeProc;
 		private readonly Action beforeRunProc;
+		/// <summary>
+		/// Set by Stop; a task that the pool had not begun yet then skips Run.
+		/// </summary>
+		private bool stopRequested;
 
 		protected UiBaseProcess(string name, bool useTasks)
 		{
@@ -41,6 +46,7 @@ namespace PlatformTools
 			else
 			{
 				worker = new Thread(ThreadWrapper);
+				worker.Name = name;
 				worker.IsBackground = true;
 				worker.Priority = ThreadPriority.BelowNormal;
 			}
@@ -68,9 +74,9 @@ namespace PlatformTools
 
 		public bool IsAlive
 		{
-			// With TPL, worker is set only once ThreadWrapper runs, so this is false until the
-			// pool picks the task up; the pool thread lives on, so the task tells when it ends.
-			get { return worker != null && (task != null ? !task.IsCompleted : worker.IsAlive); }
+			// With TPL the task tells: alive from Start, even before the pool picks it up, until
+			// it ends; the pool thread lives on.
+			get { return task != null ? task.Status != TPLTaskStatus.Created && !task.IsCompleted : worker.IsAlive; }
 		}
 
 		public string ErrorMessage
@@ -132,16 +138,22 @@ namespace PlatformTools
 			var useTask = task != null;
 			// Captures the pool thread so Stop and AbortSelf can target it.
 			if (useTask)
-				worker = Thread.CurrentThread;
+				lock (this)
+					worker = Thread.CurrentThread;
 
 			// This runs outside the try, so if it throws, the after step is skipped.
 			DoBeforeRun();
 
-			var interrupted = false;
+			var interrupted = true;
 
 			try
 			{
-				Run();
+				// A Stop that came before the pool began the task leaves Run undone.
+				if (!stopRequested)
+				{
+					Run();
+					interrupted = false;
+				}
 			}
 			// catch when aborted via Stop
 			catch (ThreadAbortException)
@@ -156,8 +168,8 @@ namespace PlatformTools
 			}
 			finally
 			{
-				// complete is false only on abort or InterruptProcessException. Other exceptions
-				// propagate, but the after step still receives true.
+				// complete is true only when Run returned; an exception other than an abort or
+				// InterruptProcessException propagates after the after step.
 				DoAfterRun(!interrupted);
 			}
 		}
@@ -197,13 +209,31 @@ namespace PlatformTools
 			if (!IsAlive || !BeforeStopRequest())
 				return;
 
+			Thread target;
+			lock (this)
+			{
+				stopRequested = true;
+				target = worker;
+			}
+			// The pool has not begun the task: there is no thread to abort, and Run is skipped.
+			if (target == null)
+			{
+				if (wait)
+					Join();
+				return;
+			}
+
 			// The after step may Invoke onto the UI thread, so the UI thread must not block here.
 			// The abort is issued from another task instead.
 			if (Application.MessageLoop)
 			{
 				var pbar = new UiPureProcess(() => worker.Abort(), threadName: "BkgThreadAbort", useTasks: true);
+				// Join pumps messages, so an after step marshalled onto this thread can end.
 				if (wait)
+				{
 					pbar.Join();
+					Join();
+				}
 			}
 			else
 			{

@@ -75,9 +75,9 @@ namespace PlatformTools
 				else
 				{
 					// GDI+ measures angles clockwise from 3 o'clock, so -90 starts at the top.
-					// Value 25 of 100 sweeps 90 degrees.
+					// Value 25 of 100 sweeps 90 degrees; long keeps a large Value from overflowing.
 					startAngle = -90;
-					sweepAngle = progress.X * 360 / progress.Y;
+					sweepAngle = (int)((long)progress.X * 360 / progress.Y);
 
 					if (PrecentFont != null)
 					{
@@ -92,7 +92,7 @@ namespace PlatformTools
 						if (vsec < 1000)
 							brush = new SolidBrush(GraphicHelper.ShiftColor(BackgroundColor, BackColor, vsec * 100 / 1000));
 
-						var text = string.Format("{0}%", (progress.X * 100 / progress.Y));
+						var text = string.Format("{0}%", ((long)progress.X * 100 / progress.Y));
 						var dimens = g.MeasureString(text, PrecentFont);
 						g.DrawString(text, PrecentFont, brush, size / 2 - dimens.Width / 2, size / 2 - dimens.Height / 2);
 					}

@@ -85,6 +85,13 @@ namespace PlatformTools.Tests
                 control.tabs.Refresh();
                 Click(control.tabs, Center(control.NewPageButton));
                 Assert.Equal("new 2", control[2].Text);
+
+                // A hidden tab leaves the others clickable.
+                control.AddTab(new Label(), "hidden").State = ExtTabControl.TabObjectState.Hidden;
+                control.SelectedIndex = 0;
+                control.tabs.Refresh();
+                Click(control.tabs, Center(control[2]));
+                Assert.Equal(2, control.SelectedIndex);
             }
         }
 
@@ -126,6 +133,14 @@ namespace PlatformTools.Tests
                 Click(control.tabs, new Point(b.CloseButton.Location.X + b.CloseButton.Bounds.Width / 2, b.CloseButton.Location.Y + b.CloseButton.Bounds.Height / 2));
                 Assert.Equal(1, control.TabCount);
                 Assert.Equal(0, control.SelectedIndex);
+
+                // A hidden tab leaves the others clickable.
+                var c = control.AddTab(new Label(), "c");
+                control.AddTab(new Label(), "hidden").State = ext.ExtTabControl.TabObjectState.Hidden;
+                control.SelectedIndex = 0;
+                control.tabs.Refresh();
+                Click(control.tabs, new Point(c.Location.X + c.Bounds.Width / 2, c.Location.Y + c.Bounds.Height / 2));
+                Assert.Same(c, control[control.SelectedIndex]);
             }
         }
     
@@ -234,6 +249,12 @@ namespace PlatformTools.Tests
         {
             var circle = new UiCircleProgressBar { Size = 48, MaxValue = 100, Value = 50 };
             Assert.True(Colored(circle.Image, circle.ForeColor) > 0);
+            // Half of a large maximum fills the right half of the ring, from the top clockwise.
+            circle.MaxValue = 20000000;
+            circle.Value = 10000000;
+            Assert.Equal(circle.ForeColor.ToArgb(), circle.Image.GetPixel(42, 24).ToArgb());
+            var extLarge = new ext.UiCircleProgressBar { Size = 48, MaxValue = 20000000, Value = 10000000 };
+            Assert.Equal(extLarge.ForeColor.ToArgb(), extLarge.Image.GetPixel(42, 24).ToArgb());
             var extCircle = new ext.UiCircleProgressBar { Size = 48, MaxValue = 0 };
             using (var target = new Bitmap(60, 60))
             {
@@ -272,6 +293,12 @@ namespace PlatformTools.Tests
                 }
         }
 
+        public class Level
+        {
+            public byte Value { get; set; }
+            public byte Other { get; set; }
+        }
+
         [Fact]
         public void SmoothEffectStepsToItsTargetOrIsCancelled()
         {
@@ -290,6 +317,13 @@ namespace PlatformTools.Tests
             Assert.True(back.Cancel(true));
             Assert.Equal(50, panel.Width);
             Assert.True(back.Completed);
+            // A byte property steps in bytes.
+            var level = new Level();
+            var bytes = new SmoothEffect(level, "Value", (byte)9, (byte)4);
+            var extBytes = new ext.SmoothEffect(level, "Other", (byte)9, (byte)4);
+            Assert.True(TestHost.PumpUntil(() => bytes.Completed && extBytes.Completed, 3000));
+            Assert.Equal(9, level.Value);
+            Assert.Equal(9, level.Other);
             Assert.Throws<InvalidOperationException>(() => new SmoothEffect(panel, "Width", 10.0, 1.0));
             Assert.Throws<InvalidOperationException>(() => new SmoothEffect(panel, "Missing", 1, 1));
         }
@@ -394,6 +428,10 @@ namespace PlatformTools.Tests
                     Assert.Equal(code == 0 ? DialogResult.OK : DialogResult.Abort, form.ShowDialog());
                 Assert.True(process.HasExited);
             }
+            var missing = new System.Diagnostics.Process();
+            missing.StartInfo.FileName = "/no/such/program";
+            using (var form = new ext.ExternalExecuteForm(missing))
+                Assert.Equal(DialogResult.Abort, form.ShowDialog());
         }
 
         [Fact]

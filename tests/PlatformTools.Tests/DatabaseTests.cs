@@ -25,7 +25,8 @@ namespace PlatformTools.Tests
         [Fact]
         public void ProviderRunsSqlAndProceduresInItsOwnDatabase()
         {
-            var name = "pt_test_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            // ';' and '=' in the name must reach the server whole, not split the connection string.
+            var name = "pt_test;x=" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var admin = Connect())
             {
                 var changes = 0;
@@ -58,6 +59,11 @@ namespace PlatformTools.Tests
                         Assert.Equal(new[] { 2 }, db.ExecuteProcArray<int>("heavy"));
                         Assert.Equal(2L, db.ExecuteSQLScalar("SELECT count(*) FROM <SCHEME>rows"));
                         Assert.Throws<DatabaseStateException>(() => db.DefaultScheme = "other");
+                    }
+                    using (var db = new Ext.PostgreSqlProvider())
+                    {
+                        TestHost.Db(db.Options).Database = name;
+                        Assert.Equal(name, db.ExecuteSQLScalar("SELECT current_database()"));
                     }
                 }
                 finally

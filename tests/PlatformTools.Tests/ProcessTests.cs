@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -110,6 +111,47 @@ namespace PlatformTools.Tests
             Assert.False(extComplete);
         }
 
+        /// <summary>
+        /// Runs each task 200 ms after it is queued, on a thread of its own: a pool that is slow to
+        /// begin work.
+        /// </summary>
+        private sealed class LateScheduler : TaskScheduler
+        {
+            protected override void QueueTask(Task task)
+            {
+                new Thread(() => { Thread.Sleep(200); TryExecuteTask(task); }).Start();
+            }
+
+            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+            {
+                return false;
+            }
+
+            protected override IEnumerable<Task> GetScheduledTasks()
+            {
+                return null;
+            }
+        }
+
+        [Fact]
+        public async Task TasksNotYetBegunAreJoinedOrStopped()
+        {
+            var ran = new List<string>();
+            bool? complete = null, extComplete = null;
+            // A process made inside a task queues its own task on that task's scheduler.
+            await Task.Factory.StartNew(() =>
+            {
+                new UiPureProcess(() => ran.Add("root"), null, null, "late", true).Join();
+                new ext.UiPureProcess(() => ran.Add("ext"), null, null, "late", true).Join();
+                ran.Add("joined");
+                new UiPureProcess(() => ran.Add("stopped"), null, c => complete = c, "early", true).Stop(true);
+                new ext.UiPureProcess(() => ran.Add("stopped"), null, c => extComplete = c, "early", true).Stop(true);
+            }, CancellationToken.None, TaskCreationOptions.None, new LateScheduler());
+            Assert.Equal(new[] { "root", "ext", "joined" }, ran);
+            Assert.False(complete);
+            Assert.False(extComplete);
+        }
+
         [Fact]
         public void ProgramsRunWithTheirExitCodeAndErrorOutput()
         {
@@ -118,6 +160,10 @@ namespace PlatformTools.Tests
             Assert.Equal("broken", error.Trim());
             Assert.Equal(0, ProcessHelper.ExecuteProgram("/bin/sh", "-c \"test $PT_VALUE = 7\"", new Dictionary<string, string> { { "PT_VALUE", "7" } }));
             Assert.Equal(int.MinValue, ProcessHelper.ExecuteProgram("/no/such/program"));
+            // A variable the environment already has is given the new value.
+            var home = new Dictionary<string, string> { { "HOME", "/pt" } };
+            Assert.Equal(0, ProcessHelper.ExecuteProgram("/bin/sh", "-c \"test $HOME = /pt\"", home));
+            Assert.Equal(0, ext.ProcessHelper.ExecuteProgram("/bin/sh", "-c \"test $HOME = /pt\"", home));
             Assert.Equal(5, ext.ProcessHelper.ExecuteProgram("/bin/sh", "-c \"echo ext >&2; exit 5\"", null, ref error));
             Assert.Equal("ext", error.Trim());
 

@@ -71,6 +71,10 @@ namespace PlatformTools.Tests
                 Field<CheckBox>(again, "checkRemember").Checked = false;
                 Field<Button>(again, "btnNext").PerformClick();
                 Assert.True(TestHost.PumpUntil(() => Field<Panel>(again, "dbsPanel").Visible));
+                // Back on the fields page the forgotten server is no longer offered.
+                Field<Button>(again, "btnPrev").PerformClick();
+                Assert.Empty(hosts.Items);
+                Assert.Equal(TestHost.Setting("PT_DB_HOST"), ((dynamic)again).Host);
             }
             using (var forgotten = create())
                 Assert.Empty(Field<ComboBox>(forgotten, "tbHost").Items);

@@ -167,6 +167,7 @@ namespace PlatformTools.Controls
             }
             // Remembering the size the brush was built for lets OnPaint detect a stale brush.
             gradientSize = new Size(this.Width, this.Height);
+            if (gradientBrush != null) gradientBrush.Dispose();
             gradientBrush = new LinearGradientBrush(starPoint, endPoint, fromColor, toColor);
             if (repaint) this.Invalidate();
         }

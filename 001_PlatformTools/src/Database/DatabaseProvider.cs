@@ -315,8 +315,9 @@ namespace PlatformTools.Database {
                     changed = true;
                 } finally {
                     Unlock();
-                    if (changed && preexec != null)
-                        preexec.Invoke(this, EventArgs.Empty);
+                    var handler = preexec;
+                    if (changed && handler != null)
+                        handler.Invoke(this, EventArgs.Empty);
                 }
             }
         }
@@ -367,8 +368,9 @@ namespace PlatformTools.Database {
                     throw new DatabaseStateException("Already opened or connecting");
                 // BeforeConnect runs before validation, so handlers can still fill in Options.
                 // Options stay editable because the state is still closed.
-                if (postexec != null)
-                    postexec.Invoke(this, EventArgs.Empty);
+                var before = postexec;
+                if (before != null)
+                    before.Invoke(this, EventArgs.Empty);
                 if (string.IsNullOrWhiteSpace(Options.Host))
                     throw new InvalidOperationException("Host name required");
                 // Port 0 passes this check.
@@ -380,10 +382,12 @@ namespace PlatformTools.Database {
                 // create connection string
                 StringBuilder con_str = new StringBuilder();
                 // Null values are left out. Port and the timeouts are ints, so they are always
-                // written.
+                // written. A value holding ';', '=' or quotes is quoted, so it stays one value.
                 Action<KnownParamaters, object> addpart = (p, v) => {
-                    if (v != null)
-                        con_str.AppendFormat(PATTERN_PARAMETER, GetParameterName(p), v);
+                    if (v != null) {
+                        DbConnectionStringBuilder.AppendKeyValuePair(con_str, GetParameterName(p), v.ToString());
+                        con_str.Append(';');
+                    }
                 };
                 addpart(KnownParamaters.Server, Options.Host);
                 addpart(KnownParamaters.Port, Options.Port);

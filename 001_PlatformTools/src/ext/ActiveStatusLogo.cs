@@ -125,6 +125,8 @@ namespace PlatformTools.ext
     /// </summary>
     private void UpdateLogoImage()
     {
+      // The frame on the label now is freed once the next one has taken its place.
+      var shown = backBuffer;
       // Начинаем с полной копии нормального бланка.
       backBuffer = new Bitmap(ConfigShared.Resources.logo);
 
@@ -134,6 +136,7 @@ namespace PlatformTools.ext
       
       // The label shows this bitmap until Dispose takes it off the label and frees it.
       label.Image = backBuffer;
+      if (null != shown) shown.Dispose();
     }
 
     #endregion

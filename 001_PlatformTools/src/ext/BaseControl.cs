@@ -12,7 +12,7 @@ namespace PlatformTools.ext
         /// </summary>
         public BaseControl()
         {
-            if (DesignMode)
+            if (InDesignMode)
                 return;
 
             BackColor = Color.FromArgb(238, 241, 242);

@@ -83,6 +83,7 @@ namespace PlatformTools.ext
 
             // Records the size the brush was built for so OnPaint can detect a stale brush.
             gradientSize = new Size(Width, Height);
+            if (gradientBrush != null) gradientBrush.Dispose();
             gradientBrush = new LinearGradientBrush(p1, p2, fromColor, toColor);
 
             if (repaint)

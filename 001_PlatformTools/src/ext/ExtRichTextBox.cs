@@ -76,7 +76,9 @@ namespace PlatformTools.ext
         /// </summary>
         public bool SaveScrollState()
         {
-            // Stops at the first failure, so the horizontal state may keep older values.
+            // Both slots are emptied first: a bar whose state cannot be read, or that the first
+            // failure leaves unread, is not restored from older values.
+            Array.Clear(savedScrollInfo, 0, savedScrollInfo.Length);
             for (var i = 0; i < scrollBars.Length; i++)
                 if (!SaveScrollState(i)) return false;
 

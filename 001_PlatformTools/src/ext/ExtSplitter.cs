@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -13,7 +14,8 @@ namespace PlatformTools.ext
         public ExtSplitter()
         {
             // Starts with the highlight hidden at run time; the hover effect fades it in.
-            fillAlpha = DesignMode ? 255 : 0;
+            // DesignMode is still false in a constructor; the LicenseManager knows.
+            fillAlpha = LicenseManager.UsageMode == LicenseUsageMode.Designtime ? 255 : 0;
             mainColor = SystemColors.Control;
             BackColor = SystemColors.ControlDark;
             DoubleBuffered = true;
@@ -61,11 +63,12 @@ namespace PlatformTools.ext
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(mainColor), 0, 0, Width, Height);
+            using (var brush = new SolidBrush(mainColor))
+                e.Graphics.FillRectangle(brush, 0, 0, Width, Height);
             // The inner fill uses BackColor at FillAlpha, inset by Padding.All on every side, over
             // the MainColor base.
-            e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(fillAlpha, BackColor)),
-                Padding.All, Padding.All, Width - Padding.All * 2, Height - Padding.All * 2);
+            using (var brush = new SolidBrush(Color.FromArgb(fillAlpha, BackColor)))
+                e.Graphics.FillRectangle(brush, Padding.All, Padding.All, Width - Padding.All * 2, Height - Padding.All * 2);
             base.OnPaint(e);
         }
 

@@ -682,7 +682,8 @@ namespace PlatformTools.ext
 
                                 // The selected tab always gets the gradient, whatever its state.
                                 if (Owner.selected_index >= 0 && Owner.tab_items[Owner.selected_index] == this)
-                                        g.FillPolygon(new LinearGradientBrush(new Point(0, 0), new Point(0, s.Height + 4), GradientColor, GradientColor2), pts);
+                                        using (var gradient = new LinearGradientBrush(new Point(0, 0), new Point(0, s.Height + 4), GradientColor, GradientColor2))
+                                                g.FillPolygon(gradient, pts);
                                 else
                                 {
                                         Brush brush = null;
@@ -1049,9 +1050,10 @@ namespace PlatformTools.ext
                 {
                         int finded = -1;
 
-                        // No tab is reported until every tab has a painted location.
+                        // No tab is reported until every shown tab has a painted location; a hidden
+                        // tab is never painted.
                         for (int i = 0; i < tab_items.Count; i++)
-                                if (!tab_items[i].Initialized)
+                                if (!tab_items[i].Initialized && tab_items[i].State != TabObjectState.Hidden)
                                         return finded;
 
                         Func<int, bool> performCheck = (index) =>

@@ -29,7 +29,16 @@ namespace PlatformTools.ext
 
             this.worker = new Thread(() =>
             {
-                process.Start();
+                try
+                {
+                    process.Start();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // A program that cannot be started closes the dialog with Abort.
+                    this.Invoke(new Action(this.Close));
+                    return;
+                }
                 try
                 {
                     process.WaitForExit();

@@ -65,7 +65,7 @@ namespace PlatformTools.ext
 
 			if (envVars != null)
 				foreach (var key in envVars.Keys)
-					proc.StartInfo.EnvironmentVariables.Add(key, envVars[key]);
+					proc.StartInfo.EnvironmentVariables[key] = envVars[key];
 
 			try {
 				if (!proc.Start())
@@ -84,10 +84,12 @@ namespace PlatformTools.ext
 				}
 			} catch {
 				// Failure to start or wait yields int.MinValue instead of an exception.
+				proc.Dispose();
 				return int.MinValue;
 			}
 
-			return proc.ExitCode;
+			using (proc)
+				return proc.ExitCode;
 		}
 
 		public static bool ExecuteProgramAsync(string fileName, string arguments = null, Dictionary<string, string> envVars = null) {
@@ -100,10 +102,14 @@ namespace PlatformTools.ext
 
 			if (envVars != null)
 				foreach (var key in envVars.Keys)
-					proc.StartInfo.EnvironmentVariables.Add(key, envVars[key]);
+					proc.StartInfo.EnvironmentVariables[key] = envVars[key];
 			try {
 				return proc.Start();
-			} catch {}
+			} catch {
+			} finally {
+				// The child runs on; only this object's handle is released.
+				proc.Dispose();
+			}
 
 			return false;
 		}

@@ -309,6 +309,10 @@ namespace PlatformTools.ext
                                 this.cache[cn] = a;
                             }
                         }
+                        // The combo is rebuilt from the Hosts list, so SelectedIndex still maps
+                        // straight to a cache index after an entry is added or removed.
+                        this.tbHost.Items.Clear();
+                        this.tbHost.Items.AddRange(this.cache[CacheName.Hosts]);
                         // Save errors are ignored; the in-memory lists keep the change for this
                         // session.
                         try

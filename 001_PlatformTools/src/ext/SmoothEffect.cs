@@ -66,10 +66,11 @@ namespace PlatformTools.ext
                     // set speed
                     if (!(current < target)) step = -step;
 
-                    // process effect
+                    // process effect; the sum of two small integers is an int, so it goes back to
+                    // the property's type
                     current += step;
 
-                    property.SetValue(component, current, null);
+                    property.SetValue(component, Convert.ChangeType(current, property.PropertyType), null);
                 }
             };
             timer.Enabled = true;

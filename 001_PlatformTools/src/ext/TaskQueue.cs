@@ -81,10 +81,11 @@ namespace PlatformTools.ext
         public virtual void AppendTask(ITask task)
         {
             if (task == null) throw new ArgumentNullException("task");
-            // Adding a task that is already queued, by reference, does nothing.
-            if (ContainsTask(task)) return;
+            // Adding a task that is already queued, by reference, does nothing. The check and the
+            // add share one lock, so two threads cannot both add it.
             lock (pendingTasks)
             {
+                if (ContainsTask(task)) return;
                 pendingTasks.Add(new TaskItem(task, this));
             }
             wakeup.Set();

@@ -24,6 +24,10 @@ namespace PlatformTools.ext
         private readonly Action<bool> afterRunProc;
         private readonly Action executeProc;
         private readonly Action beforeRunProc;
+        /// <summary>
+        /// Set by Stop; a task that the pool had not begun yet then skips Run.
+        /// </summary>
+        private bool stopRequested;
 
         //===============
         protected UiBaseProcess(string name, bool useTasks)
@@ -64,7 +68,8 @@ namespace PlatformTools.ext
         }
 
         //===============
-        public bool IsAlive { get { return worker != null && (task != null ? !task.IsCompleted : worker.IsAlive); } }
+        // In task mode alive from Start, even before the pool picks the task up, until it ends.
+        public bool IsAlive { get { return task != null ? task.Status != TaskStatus.Created && !task.IsCompleted : worker.IsAlive; } }
 
         public String ErrorMessage { get; private set; }
 
@@ -102,22 +107,27 @@ namespace PlatformTools.ext
             bool taskMode = task != null;
             // In task mode the pool thread running the task becomes worker, so Abort, Join and
             // AbortSelf target it.
-            if (taskMode) worker = Thread.CurrentThread;
+            if (taskMode) lock (this) worker = Thread.CurrentThread;
 
             if (threadName != null)
             {
                 // A thread name can be set only once, so a name the thread already has is kept.
                 if (worker.Name == null) worker.Name = threadName.Trim();
-                if (taskMode) System.Diagnostics.Debug.Print("Задача '{0}' ({1}) запущена!", worker.Name, task.Id);
+                if (taskMode) System.Diagnostics.Debug.Print("Задача '{0}' ({1}) запущена!", threadName, task.Id);
             }
 
             // Outside the try: if the before hook throws, neither Run nor the after hook runs.
             DoBeforeRun();
 
-            bool interrupted = false;
+            bool interrupted = true;
             try
             {
-                Run();
+                // A Stop that came before the pool began the task leaves Run undone.
+                if (!stopRequested)
+                {
+                    Run();
+                    interrupted = false;
+                }
             }
             catch (ThreadAbortException) { interrupted = true; }
             catch (InterruptProcessException innerEx)
@@ -129,9 +139,9 @@ namespace PlatformTools.ext
             {
                 try
                 {
-                    // The after hook runs even on abort; complete is false only for
-                    // ThreadAbortException or InterruptProcessException. Any other exception
-                    // reports true and then propagates.
+                    // The after hook runs even on abort; complete is true only when Run
+                    // returned. Any exception other than ThreadAbortException or
+                    // InterruptProcessException propagates after it.
                     DoAfterRun(!interrupted);
                 }
                 finally
@@ -171,13 +181,31 @@ namespace PlatformTools.ext
         {
             if (!IsAlive || !BeforeStopRequest()) return;
 
+            Thread target;
+            lock (this)
+            {
+                stopRequested = true;
+                target = worker;
+            }
+            // The pool has not begun the task: there is no thread to abort, and Run is skipped.
+            if (target == null)
+            {
+                if (wait) Join();
+                return;
+            }
+
             // Abort can block while the target is inside a finally, such as an after hook
             // marshalled onto this UI thread, so it is issued from a separate task.
             if (Application.MessageLoop)
             {
                 var proc = new UiPureProcess(() => worker.Abort(), null, null, "BkgThreadAbort", true);
-                // This waits for the Abort call to return, not for this process's thread to end.
-                if (wait) proc.Join();
+                // Waits for the Abort call, then for this process's thread to end; Join pumps
+                // messages, so an after hook marshalled onto this thread can run.
+                if (wait)
+                {
+                    proc.Join();
+                    Join();
+                }
             }
             else
             {

@@ -79,8 +79,8 @@ namespace PlatformTools.ext
                     // In GDI+ 0° is at 3 o'clock and angles run clockwise, so -90 starts the arc
                     // at the top.
                     sweep = -90;
-                    // Example: Value 25 of 200 gives 45°.
-                    swp = progress.X * 360 / progress.Y;
+                    // Example: Value 25 of 200 gives 45°; long keeps a large Value from overflowing.
+                    swp = (int)((long)progress.X * 360 / progress.Y);
 
                     if (PrecentFont != null)
                     {
@@ -90,7 +90,7 @@ namespace PlatformTools.ext
                         // ring's BackColor brush is used.
                         SolidBrush textBrush = textTimeout < 1000 ? new SolidBrush(GraphicHelper.ShiftColor(BackgroundColor, BackColor, textTimeout * 100 / 1000)) : outerBrush;
                         // Truncated: 25 of 200 shows "12%".
-                        string text = string.Format("{0}%", progress.X * 100 / progress.Y);
+                        string text = string.Format("{0}%", (long)progress.X * 100 / progress.Y);
                         SizeF textSize = g.MeasureString(text, PrecentFont);
                         g.DrawString(text, PrecentFont, textBrush, size / 2 - textSize.Width / 2, size / 2 - textSize.Height / 2);
                     }

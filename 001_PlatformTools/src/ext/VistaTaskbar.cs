@@ -15,7 +15,7 @@ namespace PlatformTools.ext
         public static void SetState(Form form, States state)
         {
             if (form == null) throw new ArgumentNullException("form");
-            if (VistaSecurity.Supported)
+            if (ProgressSupported)
             {
                 if (taskbarInstance == null) taskbarInstance = new TaskbarInstance() as ITaskbarList3;
                 // Reading form.Handle creates the window if it does not exist yet.
@@ -29,7 +29,7 @@ namespace PlatformTools.ext
             // Negative values are rejected before the casts to ulong, which drop fractions.
             // Example: 2.7 of 10 is sent as 2 of 10.
             if (progressMax < 0 || progressValue < 0) throw new IndexOutOfRangeException();
-            if (VistaSecurity.Supported)//It will only work on Vista and Windows 7 Environment
+            if (ProgressSupported)
             {
                 if (taskbarInstance == null) taskbarInstance = new TaskbarInstance() as ITaskbarList3;
                 taskbarInstance.SetProgressValue(form.Handle, (ulong)progressValue, (ulong)progressMax);
@@ -37,6 +37,11 @@ namespace PlatformTools.ext
         }
 
         #region internal
+
+        /// <summary>
+        /// Taskbar progress (ITaskbarList3) came with Windows 7, version 6.1.
+        /// </summary>
+        private static bool ProgressSupported { get { return Environment.OSVersion.Version >= new Version(6, 1); } }
 
         /// <summary>
         /// Member order must match the native vtable (ITaskbarList, then ITaskbarList2, then

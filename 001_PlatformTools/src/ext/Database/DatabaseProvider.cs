@@ -428,8 +428,8 @@ namespace PlatformTools.ext.Database
                 finally
                 {
                     Unlock();
-                    if (success && ConnectChanged != null)
-                        ConnectChanged(this, EventArgs.Empty);
+                    if (success)
+                        ConnectChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
@@ -509,8 +509,7 @@ namespace PlatformTools.ext.Database
                 if (Connection.State != ConnectionState.Closed && Connection.State != ConnectionState.Broken)
                     throw new DatabaseStateException("Already opened or connecting");
 
-                if (BeforeConnect != null)
-                    BeforeConnect(this, EventArgs.Empty);
+                BeforeConnect?.Invoke(this, EventArgs.Empty);
 
                 #region Check initial parameters
 
@@ -523,11 +522,15 @@ namespace PlatformTools.ext.Database
                 #endregion
 
                 var con_str = new StringBuilder();
-                // private function, just for comfortable using
+                // private function, just for comfortable using; a value holding ';', '=' or quotes
+                // is quoted, so it stays one value
                 Action<KnownParamaters, object> append = (p, v) =>
                 {
                     if (v != null)
-                        con_str.AppendFormat(PATTERN_PARAMETER, GetParameterName(p), v);
+                    {
+                        DbConnectionStringBuilder.AppendKeyValuePair(con_str, GetParameterName(p), v.ToString());
+                        con_str.Append(';');
+                    }
                 };
 
                 append(KnownParamaters.Server, Options.Host);
