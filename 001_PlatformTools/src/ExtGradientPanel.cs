@@ -135,6 +135,14 @@ namespace PlatformTools
             e.Graphics.FillRectangle(gradientBrush, 0, 0, Width, Height);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The last brush goes with the panel; RebuildBrush frees the ones before it.
+            if (disposing && gradientBrush != null)
+                gradientBrush.Dispose();
+            base.Dispose(disposing);
+        }
+
         public enum Direction { Left, Top, Right, Bottom }
     }
 }

@@ -242,6 +242,18 @@ namespace PlatformTools.Tests
                     var image = Snapshot(panel);
                     Assert.True(image.GetPixel(1, 50).R > image.GetPixel(image.Width - 2, 50).R);
                 }
+
+            // The brush built for an old size is freed (a freed brush can't be cloned), and the last
+            // one with the panel.
+            var gradient = new ExtGradientPanel();
+            var brush = typeof(ExtGradientPanel).GetField("gradientBrush", BindingFlags.Instance | BindingFlags.NonPublic);
+            using (var form = Host(gradient, 200, 100))
+            {
+                var first = (Brush)brush.GetValue(gradient);
+                form.Width += 20;
+                Assert.Throws<ArgumentException>(() => first.Clone());
+            }
+            Assert.Throws<ArgumentException>(() => ((Brush)brush.GetValue(gradient)).Clone());
         }
 
         [Fact]
