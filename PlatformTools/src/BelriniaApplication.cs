@@ -39,14 +39,14 @@ namespace PlatformTools
         public BelriniaApplication(string nativesRelativePath)
         {
             
-            const string culturee = "ru-RU";
+            const string culture = "ru-RU";
 
             #region Устанавливаем для текущего потока приложения и всех форм и объекта Forms.Application.
             // Culture is set before the single-instance check, so even a rejected second
             // construction changes it.
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culturee);
-            Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(culturee);
-            Application.CurrentCulture = new System.Globalization.CultureInfo(culturee);
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(culture);
+            Application.CurrentCulture = new System.Globalization.CultureInfo(culture);
 
             #endregion
 

@@ -15,18 +15,18 @@ namespace PlatformTools
         {
             if (startArgs == null) throw new ArgumentNullException("startArgs");
             values = new Dictionary<string, string>();
-            foreach (var e in startArgs)
+            foreach (var arg in startArgs)
             {
-                if (string.IsNullOrWhiteSpace(e)) continue;
+                if (string.IsNullOrWhiteSpace(arg)) continue;
                 // Splitting on the first '=' only drops empty pieces, so "=x" yields key "x", and
                 // the value keeps any further '=' ("a=b=c" gives "b=c").
-                var p = e.Trim().Split("=".ToCharArray(), 2, StringSplitOptions.RemoveEmptyEntries);
+                var parts = arg.Trim().Split("=".ToCharArray(), 2, StringSplitOptions.RemoveEmptyEntries);
                 // Trimmed like the lookup key, so "key =v" is found as "key".
-                var key = p[0].Trim();
+                var key = parts[0].Trim();
                 if (string.IsNullOrWhiteSpace(key)) continue;
                 // A key with no value is still stored, with an empty string rather than null, so
                 // it counts as present.
-                var val = p.Length < 2 ? string.Empty : p[1].Trim();
+                var val = parts.Length < 2 ? string.Empty : parts[1].Trim();
                 // When a key is repeated, the last occurrence wins. Keys are compared
                 // case-sensitively.
                 if (values.ContainsKey(key)) values[key] = val;
