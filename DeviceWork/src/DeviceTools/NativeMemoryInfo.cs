@@ -185,7 +185,7 @@ namespace DeviceTools
             {
                 var osal = OSAL.Instance;
                 osal.AllocMemoryEvent += RegisterBlock;
-                osal.FreeMemoryEvent += UregisterBlock;
+                osal.FreeMemoryEvent += UnregisterBlock;
 
                 blocks = new Dictionary<int, Block>();
                 initialized = true;
@@ -245,7 +245,7 @@ namespace DeviceTools
                 }
             }
 
-            private void UregisterBlock(int id)
+            private void UnregisterBlock(int id)
             {
                 lock (this)
                 {
@@ -263,7 +263,7 @@ namespace DeviceTools
 
                 var osal = OSAL.Instance;
                 osal.AllocMemoryEvent -= RegisterBlock;
-                osal.FreeMemoryEvent -= UregisterBlock;
+                osal.FreeMemoryEvent -= UnregisterBlock;
 
                 blocks.Clear();
             }

@@ -15,14 +15,14 @@ namespace DeviceWork
     {
         private static string relativePath;
         private static AppDomain currentDomain;
-        private static readonly Dictionary<string, AssemblyItem> assembies = new Dictionary<string, AssemblyItem>();
+        private static readonly Dictionary<string, AssemblyItem> assemblies = new Dictionary<string, AssemblyItem>();
 
         public static bool Activate(string path, AppDomain domain = null)
         {
             if (path == null)
                 throw new ArgumentNullException("path");
 
-            lock (assembies)
+            lock (assemblies)
             {
                 // Only the first call registers; later calls return false and keep the first path
                 // and domain.
@@ -53,13 +53,13 @@ namespace DeviceWork
             if (assemblyName.Length == 0 || (pathX86.Length == 0) != (pathX64.Length == 0))
                 throw new ArgumentException();
 
-            lock (assembies)
+            lock (assemblies)
             {
                 AssemblyItem item = new AssemblyItem { x86 = pathX86.Trim(), x64 = pathX64.Trim() };
-                if (assembies.ContainsKey(assemblyName))
-                    assembies[assemblyName] = item;
+                if (assemblies.ContainsKey(assemblyName))
+                    assemblies[assemblyName] = item;
                 else
-                    assembies.Add(assemblyName, item);
+                    assemblies.Add(assemblyName, item);
             }
             Log(false, "Append assembly \"{0}\"!", assemblyName);
         }
@@ -90,15 +90,15 @@ namespace DeviceWork
                 name = name.Substring(0, comma);
 
             string path = null;
-            lock (assembies)
+            lock (assemblies)
             {
-                foreach (string key in assembies.Keys)
+                foreach (string key in assemblies.Keys)
                 {
                     // This is a prefix match, so a key also catches longer names that start with
                     // it, and the first matching key wins.
                     if (name.IndexOf(key) == 0)
                     {
-                        AssemblyItem item = assembies[key];
+                        AssemblyItem item = assemblies[key];
                         StringBuilder sb = new StringBuilder(AbsolutePath);
                         if (string.IsNullOrEmpty(item.x86))
                             sb.AppendFormat("x{0}\\{1}.dll", Environment.Is64BitProcess ? "64" : "86", key);
