@@ -43,10 +43,10 @@ namespace PlatformTools
 			timer.Interval = 10; 
 			timer.Tick += (s, e) => 
 			{ 
-				dynamic speed1 = speed; 
-				dynamic toValue1 = toValue; 
+				dynamic step = speed; 
+				dynamic to = toValue; 
 				dynamic curVal = this.property.GetValue(component, null); 
-				if (Math.Abs(curVal - toValue1) < speed1) 
+				if (Math.Abs(curVal - to) < step) 
 				{ 
 					this.property.SetValue(component, toValue, null); 
 					this.timer.Enabled = false; 
@@ -54,7 +54,7 @@ namespace PlatformTools
 				} 
 				else 
 				{ 
-					curVal += curVal < toValue1 ? speed1 : -speed1; 
+					curVal += curVal < to ? step : -step; 
 					this.property.SetValue(component, Convert.ChangeType(curVal, this.property.PropertyType), null); 
 				} 
 			}; 

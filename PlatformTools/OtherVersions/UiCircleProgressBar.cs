@@ -90,12 +90,12 @@ namespace PlatformTools
                         if (textTimeOffset == null) textTimeOffset = DateTime.Now;
                         var time = (int)DateTime.Now.Subtract(textTimeOffset.Value).TotalMilliseconds;
 
-                        var preientBrush = brushBorder;
-                        if (time < 1000) preientBrush = new SolidBrush(GraphicHelper.ShiftColor(backgroundColor, backColor, time * 100 / 1000));
+                        var percentBrush = brushBorder;
+                        if (time < 1000) percentBrush = new SolidBrush(GraphicHelper.ShiftColor(backgroundColor, backColor, time * 100 / 1000));
 
                         var text = string.Format("{0}%", (long)this.progress.X * 100 / this.progress.Y);
-                        var size = g.MeasureString(text, this.PrecentFont);
-                        g.DrawString(text, this.PrecentFont, preientBrush, this.size / 2 - size.Width / 2, this.size / 2 - size.Height / 2);
+                        var textSize = g.MeasureString(text, this.PrecentFont);
+                        g.DrawString(text, this.PrecentFont, percentBrush, this.size / 2 - textSize.Width / 2, this.size / 2 - textSize.Height / 2);
                     }
                 }
                 g.DrawArc(new Pen(new SolidBrush(foreColor), Convert.ToSingle(ringWidth + borderWidth * 2)), new Rectangle(borderWidth + ringWidth / 2, borderWidth + ringWidth / 2, size - (borderWidth + ringWidth / 2) * 2 - 1, size - (borderWidth + ringWidth / 2) * 2 - 1), start, sweep);

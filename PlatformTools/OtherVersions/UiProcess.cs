@@ -88,24 +88,24 @@ namespace PlatformTools
 			}
 			DoBeforeRun();
 			// Interrupted until Run returns; a Stop that came before the task began skips Run.
-			var complete = true;
+			var interrupted = true;
 			try
 			{
 				if( !stopRequested )
 				{
 					Run();
-					complete = false;
+					interrupted = false;
 				}
 			}
 			catch( ThreadAbortException )
-			{ complete = true; }
+			{ interrupted = true; }
 			finally
 			{
-				try { DoAfterRun( !complete ); }
+				try { DoAfterRun( !interrupted ); }
 				finally
 				{
 					if( threadName != null && isTask )
-						Debug.Print( "Задача '{0}' ({1}) завершилась {2}!",threadName, task.Id, complete ? "с прерыванием" : "успешно" );
+						Debug.Print( "Задача '{0}' ({1}) завершилась {2}!",threadName, task.Id, interrupted ? "с прерыванием" : "успешно" );
 				}
 			}
 		}
