@@ -81,29 +81,29 @@ namespace PlatformTools
                 return;
 
             Point from, to;
-            Point centr = new Point(Width / 2, Height / 2);
+            Point center = new Point(Width / 2, Height / 2);
 
             // The direction names the edge the gradient runs toward. With Width 200 and Height
             // 100, Right goes from (0,50) with FromColor to (200,50) with ToColor.
             switch (dir)
             {
                 case Direction.Left:
-                    from = new Point(Width, centr.Y);
-                    to = new Point(0, centr.Y);
+                    from = new Point(Width, center.Y);
+                    to = new Point(0, center.Y);
                     break;
 
                 case Direction.Top:
-                    from = new Point(centr.X, Height);
-                    to = new Point(centr.X, 0);
+                    from = new Point(center.X, Height);
+                    to = new Point(center.X, 0);
                     break;
 
                 case Direction.Right:
-                    from = new Point(0, centr.Y);
-                    to = new Point(Width, centr.Y);
+                    from = new Point(0, center.Y);
+                    to = new Point(Width, center.Y);
                     break;
                 default:
-                    from = new Point(centr.X, 0);
-                    to = new Point(centr.X, Height);
+                    from = new Point(center.X, 0);
+                    to = new Point(center.X, Height);
                     break;
             }
 

@@ -360,7 +360,7 @@ namespace PlatformTools
             if (executeProc == null)
                 throw new ArgumentNullException("executeProc");
 
-            bool seccuss = false;
+            bool success = false;
             LoadingForm form = null;
 
             // Создаёт независимый поток
@@ -376,7 +376,7 @@ namespace PlatformTools
 
                 // Clearing process ends the 500 ms wait and stops the dialog from being shown.
                 process = null;
-                seccuss = complete;
+                success = complete;
             }), threadName, false);
 
             // Прерывает согласно процесу своё выполнение для обработки событий
@@ -411,7 +411,7 @@ namespace PlatformTools
             }
             // This is the flag passed to the completion callback. It stays false if the callback
             // never ran.
-            return seccuss;
+            return success;
         }
 
         private void LoadingForm_FormClosing(object sender, FormClosingEventArgs e)

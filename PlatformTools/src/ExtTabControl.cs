@@ -944,17 +944,17 @@ namespace PlatformTools
 
         private int GetHoveredTab(int x, int y)
         {
-            int finded = -1;
+            int found = -1;
             for (int i = 0; i < tab_items.Count; ++i)
             {
                 // Hit testing waits until every shown tab has been laid out by a paint; until then
                 // no tab is hovered. A hidden tab is never laid out.
-                if (!tab_items[i].Initialized && tab_items[i].State != TabObjectState.Hidden) return finded;
+                if (!tab_items[i].Initialized && tab_items[i].State != TabObjectState.Hidden) return found;
             }
-            Func<int, bool> hp = index =>
+            Func<int, bool> hitTest = index =>
             {
                 if (!tab_items[index].ScreenTest(x, y)) return false;
-                finded = index;
+                found = index;
                 return true;
             };
             // Matches the draw order. The leftmost overlapping unselected tab wins, and the
@@ -962,11 +962,11 @@ namespace PlatformTools
             for (int i = 0; i < tab_items.Count; ++i)
             {
                 if (i == selected_index) continue;
-                if (hp(i)) break;
+                if (hitTest(i)) break;
             }
             if (selected_index >= 0)
-                hp(selected_index);
-            return finded;
+                hitTest(selected_index);
+            return found;
         }
 
         private void effectsTimer_Tick(object sender, EventArgs e)

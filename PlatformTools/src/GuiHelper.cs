@@ -42,15 +42,15 @@ namespace PlatformTools {
         public static void RecalculateDataGridViewColumnWidth(DataGridViewColumn mainColumn, params object[] dynamicColumns) {
             // Weights are pixel widths turned into percentages of the grid width. On a 500 px
             // grid, weight 100 gives FillWeight 20.
-            float muliplier = mainColumn.DataGridView.Width / 100f;
+            float multiplier = mainColumn.DataGridView.Width / 100f;
             // A zero-width grid leaves the weights unchanged.
-            if (muliplier <= 0)
+            if (multiplier <= 0)
                 return;
             float dynamicTotalWeight = 0f;
             for (int i = 0; i < dynamicColumns.Length / 2; i++) {
                 var column = (DataGridViewColumn)dynamicColumns[i * 2];
                 var weight = (int)dynamicColumns[i * 2 + 1];
-                column.FillWeight = weight / muliplier;
+                column.FillWeight = weight / multiplier;
                 dynamicTotalWeight += column.FillWeight;
             }
             // The main column takes the rest of the 100 and never gets less than 1.

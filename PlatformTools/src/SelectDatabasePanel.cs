@@ -291,33 +291,33 @@ namespace PlatformTools
                     btnPrev.Visible = true;
 
                     //Обновляем кэш
-                    int foundedIndex = -1;
+                    int foundIndex = -1;
 
                     // Exact, case-sensitive match on the typed host text.
                     for (int i = 0; i < cache[CacheName.Hosts].Length; i++)
                         if (cache[CacheName.Hosts][i] == tbHost.Text)
                         {
-                            foundedIndex = i;
+                            foundIndex = i;
                             break;
                         }
 
                     // Connecting to a known host with Remember unchecked removes that host from
                     // the cache.
-                    if(foundedIndex >= 0) //иземенение или удаление существующии данных
+                    if(foundIndex >= 0) //иземенение или удаление существующии данных
                     {
                         if (checkRemember.Checked) //Обновляем запись в кэше
                         {
-                            cache[CacheName.Hosts][foundedIndex] = cp.Host;
-                            cache[CacheName.Logins][foundedIndex] = cp.Login;
-                            cache[CacheName.Passwords][foundedIndex] = cp.Password;
-                            cache[CacheName.Ports][foundedIndex] = cp.Port.ToString();
+                            cache[CacheName.Hosts][foundIndex] = cp.Host;
+                            cache[CacheName.Logins][foundIndex] = cp.Login;
+                            cache[CacheName.Passwords][foundIndex] = cp.Password;
+                            cache[CacheName.Ports][foundIndex] = cp.Port.ToString();
                         }
                         else //удаляем запись из кэша
                             foreach (CacheName name in EnumHelper<CacheName>.Values())
                             {
                                 // Shift the later entries left, then copy into an array one
                                 // shorter. Every array loses the same index, so they stay aligned.
-                                for (int i = foundedIndex; i < cache[name].Length-1; i++)
+                                for (int i = foundIndex; i < cache[name].Length-1; i++)
                                     cache[name][i] = cache[name][i + 1];
 
                                 string[] newArray = new string[cache[name].Length-1];

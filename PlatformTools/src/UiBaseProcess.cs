@@ -227,11 +227,11 @@ namespace PlatformTools
 			// The abort is issued from another task instead.
 			if (Application.MessageLoop)
 			{
-				var pbar = new UiPureProcess(() => worker.Abort(), threadName: "BkgThreadAbort", useTasks: true);
+				var stopper = new UiPureProcess(() => worker.Abort(), threadName: "BkgThreadAbort", useTasks: true);
 				// Join pumps messages, so an after step marshalled onto this thread can end.
 				if (wait)
 				{
-					pbar.Join();
+					stopper.Join();
 					Join();
 				}
 			}

@@ -156,19 +156,19 @@ namespace PlatformTools.Controls
             // No brush is built while the control has no area; OnPaint rebuilds it once the size
             // no longer matches gradientSize.
             if (this.Width <= 0 || this.Height <= 0) return;
-            var starPoint = new Point(this.Width / 2, this.Height / 2);
+            var startPoint = new Point(this.Width / 2, this.Height / 2);
 			Point endPoint;
             switch (dir)
             {
-                case Direction.Left:    starPoint = new Point(this.Width, starPoint.Y); endPoint = new Point(0, starPoint.Y); break;
-                case Direction.Top:     starPoint = new Point(starPoint.X, this.Height); endPoint = new Point(starPoint.X, 0); break;
-                case Direction.Right:   starPoint = new Point(0, starPoint.Y); endPoint = new Point(this.Width, starPoint.Y); break;
-                default:                starPoint = new Point(starPoint.X, 0); endPoint = new Point(starPoint.X, this.Height); break;
+                case Direction.Left:    startPoint = new Point(this.Width, startPoint.Y); endPoint = new Point(0, startPoint.Y); break;
+                case Direction.Top:     startPoint = new Point(startPoint.X, this.Height); endPoint = new Point(startPoint.X, 0); break;
+                case Direction.Right:   startPoint = new Point(0, startPoint.Y); endPoint = new Point(this.Width, startPoint.Y); break;
+                default:                startPoint = new Point(startPoint.X, 0); endPoint = new Point(startPoint.X, this.Height); break;
             }
             // Remembering the size the brush was built for lets OnPaint detect a stale brush.
             gradientSize = new Size(this.Width, this.Height);
             if (gradientBrush != null) gradientBrush.Dispose();
-            gradientBrush = new LinearGradientBrush(starPoint, endPoint, fromColor, toColor);
+            gradientBrush = new LinearGradientBrush(startPoint, endPoint, fromColor, toColor);
             if (repaint) this.Invalidate();
         }
 

@@ -1048,19 +1048,19 @@ namespace PlatformTools.ext
 
                 private int GetHoveredTab(int x, int y)
                 {
-                        int finded = -1;
+                        int found = -1;
 
                         // No tab is reported until every shown tab has a painted location; a hidden
                         // tab is never painted.
                         for (int i = 0; i < tab_items.Count; i++)
                                 if (!tab_items[i].Initialized && tab_items[i].State != TabObjectState.Hidden)
-                                        return finded;
+                                        return found;
 
                         Func<int, bool> performCheck = (index) =>
                                                 {
                                                         if (!tab_items[index].ScreenTest(x, y))
                                                                 return false;
-                                                        finded = index;
+                                                        found = index;
                                                         return true;
                                                 };
 
@@ -1074,7 +1074,7 @@ namespace PlatformTools.ext
                         if (selected_index >= 0)
                                 performCheck(selected_index);
 
-                        return finded;
+                        return found;
                 }
 
                 /// <summary>

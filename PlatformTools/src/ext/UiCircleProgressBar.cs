@@ -45,7 +45,7 @@ namespace PlatformTools.ext
 
             // Elapsed ms / frameTime, taken mod 360 and times 4, gives 0..1436 degrees. Example:
             // frameTime 10 and 250 ms give 25, so 100°.
-            int startAngl = (int)DateTime.Now.Subtract(frameTimeOffset).TotalMilliseconds / frameTime % 360 * 4;//расчитываем угол поворота часовой стрелки
+            int startAngle = (int)DateTime.Now.Subtract(frameTimeOffset).TotalMilliseconds / frameTime % 360 * 4;//расчитываем угол поворота часовой стрелки
 
             // MaxValue 0 means indeterminate, which also keeps the divisions below from dividing
             // by zero.
@@ -68,7 +68,7 @@ namespace PlatformTools.ext
                 {
                     // Snaps to a segment boundary, so the highlight jumps 60° at a time. Example:
                     // 100 becomes 60.
-                    sweep = startAngl / stepAngle * stepAngle;
+                    sweep = startAngle / stepAngle * stepAngle;
                     swp = stepAngle;
                     // Resetting makes the text fade in again the next time determinate mode
                     // starts.

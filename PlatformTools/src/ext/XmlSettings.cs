@@ -150,7 +150,7 @@ namespace PlatformTools.ext
                 }
 
                 int nodeIndexCounter = 0;
-                bool nodeIndexFinded = false;
+                bool nodeIndexFound = false;
                 // Only same-named children count toward the index, so "item[1]" is the second item
                 // and other siblings are skipped.
                 for (int k = 0; k < element.ChildNodes.Count; k++)
@@ -158,13 +158,13 @@ namespace PlatformTools.ext
                         if (nodeIndexCounter++ == nodeIndex)
                         {
                             element = element.ChildNodes[k] as XmlElement;
-                            nodeIndexFinded = true;
+                            nodeIndexFound = true;
                             break;
                         }
 
                 // A new element is always appended at the end, so a missing "item[3]" with one
                 // existing item makes the second item, not a fourth.
-                if (!nodeIndexFinded)
+                if (!nodeIndexFound)
                 {
                     if (!autoCreate)
                         return null;
@@ -461,7 +461,7 @@ namespace PlatformTools.ext
                 else if (property.PropertyType.IsValueType)
                     property.SetValue(value, Activator.CreateInstance(property.PropertyType), null);
                 else
-                    property.SetValue(value, (object)null, null);
+                    property.SetValue(value, null, null);
             }
             return value;
         }

@@ -19,7 +19,7 @@ namespace PlatformTools.ext.Database
             // every getter cast works even on an unset object.
             this.fields = new object[additionFieldCount + 5];
             this.fields[0] = "localhost";
-            this.fields[1] = (int)5432;
+            this.fields[1] = 5432;
             this.fields[2] = string.Empty;
             this.fields[3] = string.Empty;
             this.fields[4] = string.Empty;
