@@ -102,13 +102,13 @@ namespace PlatformTools
             {
                 return;
             }
-            var com = (int)m.WParam;
+            var commandId = (int)m.WParam;
             // Ids not in the table, such as standard commands, are ignored.
-            if (!sysCommands.ContainsKey(com))
+            if (!sysCommands.ContainsKey(commandId))
             {
                 return;
             }
-            var item = sysCommands[com];
+            var item = sysCommands[commandId];
             // Separators have no Click, so nothing runs for them.
             if (item.Click != null)
             {

@@ -58,9 +58,9 @@ namespace PlatformTools.ext
             // The base handler runs first, so normal system commands behave as usual; only IDs
             // registered here are dispatched.
             if ((sysCommands == null) || (m.Msg != (int)NativeMethods.WindowsMessages.WmSysCommand)) return;
-            int num = (int)m.WParam;
-            if (!sysCommands.ContainsKey(num)) return;
-            SysMenuCommand command = sysCommands[num];
+            int commandId = (int)m.WParam;
+            if (!sysCommands.ContainsKey(commandId)) return;
+            SysMenuCommand command = sysCommands[commandId];
             if (command.Click != null) command.Click(command, EventArgs.Empty);
         }
     }
