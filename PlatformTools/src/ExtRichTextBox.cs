@@ -56,7 +56,7 @@ namespace PlatformTools
 		{
 			if (!IsHandleCreated) return;
 
-			IntPtr wParam = new IntPtr(0);
+			IntPtr lParam = new IntPtr(0);
 
 			for (int i = 0; i < scrollBars.Length; i++)
 			{
@@ -76,7 +76,7 @@ namespace PlatformTools
 					NativeMethods.SetScrollInfo(Handle, scrollBars[i], ref savedScrollInfo[i], true);
 					// The scroll code goes in the low word and the position in the high word, e.g.
 					// nPos 120 gives 0x780005.
-					NativeMethods.SendMessage(Handle, scrollMessages[i], new IntPtr(5 + 0x10000 * savedScrollInfo[i].nPos), wParam);
+					NativeMethods.SendMessage(Handle, scrollMessages[i], new IntPtr(5 + 0x10000 * savedScrollInfo[i].nPos), lParam);
 				}
 			}
 		}

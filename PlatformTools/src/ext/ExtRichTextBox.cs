@@ -18,12 +18,12 @@ namespace PlatformTools.ext
             new NativeMethods.SCROLLINFO[2];
 
         // Scroll position arrays
-        private readonly int[] scrollBars = { 1, 0 };
+        private readonly int[] scrollBars = { NativeMethods.SB_VERT, NativeMethods.SB_HORZ };
 
         /// <summary>
         /// Paired by index with scrollBars: entry 0 is the vertical bar, entry 1 the horizontal.
         /// </summary>
-        private readonly int[] scrollMessages = { 277, 276 };
+        private readonly int[] scrollMessages = { NativeMethods.WM_VSCROLL, NativeMethods.WM_HSCROLL };
 
         // Saved selection info
         private Point savedSelectionInfo;
@@ -37,9 +37,9 @@ namespace PlatformTools.ext
         /// </summary>
         public void BeginUpdate()
         {
-            // Message 11 with wParam 0 stops redrawing until EndUpdate sends wParam 1.
+            // WM_SETREDRAW with wParam 0 stops redrawing until EndUpdate sends wParam 1.
             if (IsHandleCreated)
-                NativeMethods.SendMessage(Handle, 11, NativeMethods.NullHandle, NativeMethods.NullHandle);
+                NativeMethods.SendMessage(Handle, NativeMethods.WM_SETREDRAW, NativeMethods.NullHandle, NativeMethods.NullHandle);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace PlatformTools.ext
         {
             if (!IsHandleCreated) return;
 
-            NativeMethods.SendMessage(Handle, 11, NativeMethods.OneHandle, NativeMethods.NullHandle);
+            NativeMethods.SendMessage(Handle, NativeMethods.WM_SETREDRAW, NativeMethods.OneHandle, NativeMethods.NullHandle);
             Invalidate();
         }
 
@@ -64,8 +64,7 @@ namespace PlatformTools.ext
 
             // GetScrollInfo needs cbSize set to the struct size before the call.
             savedScrollInfo[index].cbSize = (uint) Marshal.SizeOf(typeof(NativeMethods.SCROLLINFO));
-            // SIF_RANGE | SIF_PAGE | SIF_POS | SIF_TRACKPOS
-            savedScrollInfo[index].fMask = 23u;
+            savedScrollInfo[index].fMask = NativeMethods.SIF_RANGE | NativeMethods.SIF_PAGE | NativeMethods.SIF_POS | NativeMethods.SIF_TRACKPOS;
 
             // Index must be 0 or 1; anything else overruns both arrays.
             return NativeMethods.GetScrollInfo(Handle, scrollBars[index], ref savedScrollInfo[index]);
