@@ -84,13 +84,13 @@ namespace PlatformTools
 						if (!textTimeOffset.HasValue)
 							textTimeOffset = DateTime.Now;
 
-						var vsec = (int)(DateTime.Now.Subtract(textTimeOffset.Value).TotalMilliseconds);
+						var elapsed = (int)(DateTime.Now.Subtract(textTimeOffset.Value).TotalMilliseconds);
 
 						var brush = backBrush;
 						// During the first second the third argument grows from 0 to 99. After
 						// that the plain back brush is used.
-						if (vsec < 1000)
-							brush = new SolidBrush(GraphicHelper.ShiftColor(BackgroundColor, BackColor, vsec * 100 / 1000));
+						if (elapsed < 1000)
+							brush = new SolidBrush(GraphicHelper.ShiftColor(BackgroundColor, BackColor, elapsed * 100 / 1000));
 
 						var text = string.Format("{0}%", ((long)progress.X * 100 / progress.Y));
 						var dimens = g.MeasureString(text, PrecentFont);

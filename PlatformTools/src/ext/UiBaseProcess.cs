@@ -198,12 +198,12 @@ namespace PlatformTools.ext
             // marshalled onto this UI thread, so it is issued from a separate task.
             if (Application.MessageLoop)
             {
-                var proc = new UiPureProcess(() => worker.Abort(), null, null, "BkgThreadAbort", true);
+                var stopper = new UiPureProcess(() => worker.Abort(), null, null, "BkgThreadAbort", true);
                 // Waits for the Abort call, then for this process's thread to end; Join pumps
                 // messages, so an after hook marshalled onto this thread can run.
                 if (wait)
                 {
-                    proc.Join();
+                    stopper.Join();
                     Join();
                 }
             }

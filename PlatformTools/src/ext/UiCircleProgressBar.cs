@@ -45,11 +45,11 @@ namespace PlatformTools.ext
 
             // Elapsed ms / frameTime, taken mod 360 and times 4, gives 0..1436 degrees. Example:
             // frameTime 10 and 250 ms give 25, so 100°.
-            int startAngle = (int)DateTime.Now.Subtract(frameTimeOffset).TotalMilliseconds / frameTime % 360 * 4;//расчитываем угол поворота часовой стрелки
+            int angleShift = (int)DateTime.Now.Subtract(frameTimeOffset).TotalMilliseconds / frameTime % 360 * 4;//расчитываем угол поворота часовой стрелки
 
             // MaxValue 0 means indeterminate, which also keeps the divisions below from dividing
             // by zero.
-            bool loop = progress.Y <= 0;
+            bool indeterminate = progress.Y <= 0;
 
             using (var g = Graphics.FromImage(backBuffer))
             {
@@ -62,14 +62,14 @@ namespace PlatformTools.ext
                 g.FillEllipse(outerBrush, border, border, size - border * 2 - 1, size - border * 2 - 1);//внешний круг
                 g.FillEllipse(innerBrush, border + borderWidth, border + borderWidth, size - (border + borderWidth) * 2 - 1, size - (border + borderWidth) * 2 - 1);//внутренний круг
 
-                int sweep;
-                int swp;
-                if (loop)
+                int startAngle;
+                int sweepAngle;
+                if (indeterminate)
                 {
                     // Snaps to a segment boundary, so the highlight jumps 60° at a time. Example:
                     // 100 becomes 60.
-                    sweep = startAngle / stepAngle * stepAngle;
-                    swp = stepAngle;
+                    startAngle = angleShift / stepAngle * stepAngle;
+                    sweepAngle = stepAngle;
                     // Resetting makes the text fade in again the next time determinate mode
                     // starts.
                     textTimeOffset = null;
@@ -78,9 +78,9 @@ namespace PlatformTools.ext
                 {
                     // In GDI+ 0° is at 3 o'clock and angles run clockwise, so -90 starts the arc
                     // at the top.
-                    sweep = -90;
+                    startAngle = -90;
                     // Example: Value 25 of 200 gives 45°; long keeps a large Value from overflowing.
-                    swp = (int)((long)progress.X * 360 / progress.Y);
+                    sweepAngle = (int)((long)progress.X * 360 / progress.Y);
 
                     if (PrecentFont != null)
                     {
@@ -97,10 +97,10 @@ namespace PlatformTools.ext
                 }
 
                 //рисуем вращающуюся часть
-                g.DrawArc(new Pen(new SolidBrush(ForeColor), borderWidth + border * 2), new Rectangle(border + borderWidth / 2, border + borderWidth / 2, size - (border + borderWidth / 2) * 2 - 1, size - (border + borderWidth / 2) * 2 - 1), sweep, swp);
+                g.DrawArc(new Pen(new SolidBrush(ForeColor), borderWidth + border * 2), new Rectangle(border + borderWidth / 2, border + borderWidth / 2, size - (border + borderWidth / 2) * 2 - 1, size - (border + borderWidth / 2) * 2 - 1), startAngle, sweepAngle);
 
                 //рисуем разделительные линии рамки
-                if (loop)
+                if (indeterminate)
                 {
                     // Lines in the background colour cut the ring into segments, only in
                     // indeterminate mode.
