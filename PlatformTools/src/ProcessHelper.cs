@@ -133,10 +133,10 @@ namespace PlatformTools
             }
 
             if (envVars != null) {
-                foreach (string pair in envVars.Keys) {
+                foreach (string key in envVars.Keys) {
                     // EnvironmentVariables starts as a copy of this process's environment, so a
                     // name already present takes the given value.
-                    process.StartInfo.EnvironmentVariables[pair] = envVars[pair];
+                    process.StartInfo.EnvironmentVariables[key] = envVars[key];
                 }
             }
             
@@ -198,8 +198,8 @@ namespace PlatformTools
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(fileName);
             
             if (envVars != null) {
-                foreach (string pair in envVars.Keys) {
-                    process.StartInfo.EnvironmentVariables[pair] = envVars[pair];
+                foreach (string key in envVars.Keys) {
+                    process.StartInfo.EnvironmentVariables[key] = envVars[key];
                 }
             }
 

@@ -189,15 +189,15 @@ namespace PlatformTools.Controls
             if (gradientSize.Width != this.Width || gradientSize.Height != this.Height) RebuildBrush(false);
             // Width and height minus one keep the one-pixel border inside the client area.
             var fillRect = new Rectangle(0, 0, this.Width - 1, this.Height - 1);
-            double avg = (double)(Value - Minimum) / diff;
+            double fraction = (double)(Value - Minimum) / diff;
 
             // Smoothing runs only after a one-step increase has recorded the previous step's
             // duration and the bar is not already full; otherwise the fill jumps straight to the
             // value.
-            if (avg < 1 && smoothMillsPerStep > 0)
+            if (fraction < 1 && smoothMillsPerStep > 0)
             {
                 double next = (double)(Value - Minimum + 1) / diff;
-                double step = next - avg;
+                double step = next - fraction;
                 long ms = smoothStepTimer.ElapsedMilliseconds;
                 // Clamping keeps the fill from passing the next step when the next increment
                 // arrives late.
@@ -205,7 +205,7 @@ namespace PlatformTools.Controls
                 // Fill advances from the current value toward the next step in proportion to
                 // elapsed time, e.g. Minimum 0, Maximum 100, Value 40, previous step 200 ms, 100
                 // ms elapsed gives 0.40 + 0.01 * 0.5 = 0.405.
-                avg += step * ((double)ms / smoothMillsPerStep);
+                fraction += step * ((double)ms / smoothMillsPerStep);
                 
                 // The repaint timer stops itself once the step's time is used up, so an idle bar
                 // stops invalidating every 10 ms.
@@ -223,7 +223,7 @@ namespace PlatformTools.Controls
             }
             // The gradient is inset by the border plus a one-pixel gap on each side.
             fillRect.Inflate(-(BORDER_WIDTH + 1), -(BORDER_WIDTH + 1));
-            fillRect.Width = (int)(fillRect.Width * avg);
+            fillRect.Width = (int)(fillRect.Width * fraction);
 			fillRect.Height += 1;
 
 			e.Graphics.FillRectangle(gradientBrush, fillRect);
