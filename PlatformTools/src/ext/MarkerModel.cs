@@ -46,8 +46,7 @@ namespace PlatformTools.ext
 			/// </summary>
 			static ModelConverterAttribute() {
 				var idents = ReflectionHelper.GetAllPublicConstantValues<int>(typeof(ModelDevice)).ToArray();
-				var devs = idents.Select<int, string>(ModelDevice.DevName).ToArray();
-				DEVICE_NAMES = devs;
+				DEVICE_NAMES = idents.Select<int, string>(ModelDevice.DevName).ToArray();
 				DEVICE_IDENTS = idents.Cast<object>().ToArray();
 			}
 

@@ -116,7 +116,7 @@ namespace PlatformTools.ext
             lock (pendingTasks)
             {
                 foreach (TaskItem pendingTask in pendingTasks) CancelTask(pendingTask.Task);
-                foreach (TaskItem pendingTask in activeTasks) CancelTask(pendingTask.Task);
+                foreach (TaskItem activeTask in activeTasks) CancelTask(activeTask.Task);
             }
         }
 
