@@ -245,8 +245,8 @@ namespace PlatformTools
             {
                 // Each new device gets one wideband and one narrowband child, with this device as
                 // their parent.
-                var wb = new Wideband { Parent = this };
-                var nb = new Narrowband { Parent = this };
+                new Wideband { Parent = this };
+                new Narrowband { Parent = this };
             }
             /// <summary>
             /// Загрузка данных из узла.

@@ -386,8 +386,8 @@ namespace PlatformTools
                             foreach (ParametrValue value in values) {
                                 // The timestamp text names the row, and the value itself fills the
                                 // value column.
-                                var parameter = new DummyItem() { Name = value.Time.ToString(), Columns = new object[] { value } };
-                                parameter.Parent = item;
+                                var row = new DummyItem() { Name = value.Time.ToString(), Columns = new object[] { value } };
+                                row.Parent = item;
                             }
                         }
 

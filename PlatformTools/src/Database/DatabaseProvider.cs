@@ -204,8 +204,8 @@ namespace PlatformTools.Database {
         private readonly bool threadSafe;
         private DbConnection connection;
 
-        private EventHandler preexec;
-        private EventHandler postexec;
+        private EventHandler connectChanged;
+        private EventHandler beforeConnect;
 
         protected abstract DbConnection CreateConnection();
         protected abstract DbDataAdapter CreateAdapter(DbCommand command);
@@ -228,20 +228,20 @@ namespace PlatformTools.Database {
         public event EventHandler ConnectChanged {
             add {
                 EventHandler prior;
-                EventHandler read = preexec;
+                EventHandler read = connectChanged;
                 do {
                     prior = read;
                     EventHandler next = (EventHandler)Delegate.Combine(prior, value);
-                    read = System.Threading.Interlocked.CompareExchange(ref preexec, next, prior);
+                    read = System.Threading.Interlocked.CompareExchange(ref connectChanged, next, prior);
                 } while (read != prior);
             }
             remove {
                 EventHandler prior;
-                EventHandler read = preexec;
+                EventHandler read = connectChanged;
                 do {
                     prior = read;
                     EventHandler next = (EventHandler)Delegate.Remove(prior, value);
-                    read = System.Threading.Interlocked.CompareExchange(ref preexec, next, prior);
+                    read = System.Threading.Interlocked.CompareExchange(ref connectChanged, next, prior);
                 } while (read != prior);
             }
         }
@@ -249,20 +249,20 @@ namespace PlatformTools.Database {
         public event EventHandler BeforeConnect {
             add {
                 EventHandler prior;
-                EventHandler read = postexec;
+                EventHandler read = beforeConnect;
                 do {
                     prior = read;
                     EventHandler next = (EventHandler)Delegate.Combine(prior, value);
-                    read = System.Threading.Interlocked.CompareExchange(ref postexec, next, prior);
+                    read = System.Threading.Interlocked.CompareExchange(ref beforeConnect, next, prior);
                 } while (read != prior);
             }
             remove {
                 EventHandler prior;
-                EventHandler read = postexec;
+                EventHandler read = beforeConnect;
                 do {
                     prior = read;
                     EventHandler next = (EventHandler)Delegate.Remove(prior, value);
-                    read = System.Threading.Interlocked.CompareExchange(ref postexec, next, prior);
+                    read = System.Threading.Interlocked.CompareExchange(ref beforeConnect, next, prior);
                 } while (read != prior);
             }
         }
@@ -315,7 +315,7 @@ namespace PlatformTools.Database {
                     changed = true;
                 } finally {
                     Unlock();
-                    var handler = preexec;
+                    var handler = connectChanged;
                     if (changed && handler != null)
                         handler.Invoke(this, EventArgs.Empty);
                 }
@@ -368,7 +368,7 @@ namespace PlatformTools.Database {
                     throw new DatabaseStateException("Already opened or connecting");
                 // BeforeConnect runs before validation, so handlers can still fill in Options.
                 // Options stay editable because the state is still closed.
-                var before = postexec;
+                var before = beforeConnect;
                 if (before != null)
                     before.Invoke(this, EventArgs.Empty);
                 if (string.IsNullOrWhiteSpace(Options.Host))

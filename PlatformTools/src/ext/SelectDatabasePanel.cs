@@ -53,11 +53,11 @@ namespace PlatformTools.ext
                 {
                     foreach (CacheName cn in EnumHelper<CacheName>.Values())
                     {
-                        var hash = rk.GetValue(EnumHelper<CacheName>.Name(cn), null);
+                        var stored = rk.GetValue(EnumHelper<CacheName>.Name(cn), null);
                         // An empty host list means no entries; splitting it would give one empty entry.
-                        if ((hash == null) || (!(hash is string)) || (cn == CacheName.Hosts && (string)hash == ""))
+                        if ((stored == null) || (!(stored is string)) || (cn == CacheName.Hosts && (string)stored == ""))
                             throw new InvalidOperationException();
-                        this.cache[cn] = ((string)hash).Split(CacheSeparator, StringSplitOptions.None);
+                        this.cache[cn] = ((string)stored).Split(CacheSeparator, StringSplitOptions.None);
                         // Stored passwords are DPAPI-protected for the current user. Entries that
                         // fail to decode are kept as read.
                         if (cn == CacheName.Passwords)
@@ -193,7 +193,7 @@ namespace PlatformTools.ext
 
         private void UpdateDatabaseList()
         {
-            string[] l = null;
+            string[] databases = null;
             string error_msg = string.Empty;
             // The target database is not chosen yet, so the list is read through the postgres
             // database.
@@ -207,7 +207,7 @@ namespace PlatformTools.ext
                         try
                         {
                             pgp.Connected = true;
-                            l = pgp.GetAvailableDatabases();
+                            databases = pgp.GetAvailableDatabases();
                         }
                         catch
                         {
@@ -235,9 +235,9 @@ namespace PlatformTools.ext
                     this.dbsPanel.Visible = true;
                     this.dbFieldsPanel.Visible = false;
                     this.dbsList.Items.Clear();
-                    if (l != null)
+                    if (databases != null)
                     {
-                        foreach (var dbn in l)
+                        foreach (var dbn in databases)
                         {
                             this.dbsList.Items.Add(dbn);
                         }
@@ -275,10 +275,10 @@ namespace PlatformTools.ext
                                 {
                                     for (int ii = i; ii < this.cache[cn].Length - 1; ii++)
                                         this.cache[cn][ii] = this.cache[cn][ii + 1];
-                                    var a = new string[this.cache[cn].Length - 1];
-                                    for (int ii = 0; ii < a.Length; ii++)
-                                        a[ii] = this.cache[cn][ii];
-                                    this.cache[cn] = a;
+                                    var newArray = new string[this.cache[cn].Length - 1];
+                                    for (int ii = 0; ii < newArray.Length; ii++)
+                                        newArray[ii] = this.cache[cn][ii];
+                                    this.cache[cn] = newArray;
                                 }
                             }
                         }
@@ -288,25 +288,25 @@ namespace PlatformTools.ext
                             if (!this.checkRemember.Checked) return;
                             foreach (CacheName cn in EnumHelper<CacheName>.Values())
                             {
-                                var a = new string[this.cache[cn].Length + 1];
-                                for (int ii = 0; ii < a.Length - 1; ii++)
-                                    a[ii] = this.cache[cn][ii];
+                                var newArray = new string[this.cache[cn].Length + 1];
+                                for (int ii = 0; ii < newArray.Length - 1; ii++)
+                                    newArray[ii] = this.cache[cn][ii];
                                 switch (cn)
                                 {
                                     case CacheName.Hosts:
-                                        a[a.Length - 1] = curparams.Host;
+                                        newArray[newArray.Length - 1] = curparams.Host;
                                         break;
                                     case CacheName.Logins:
-                                        a[a.Length - 1] = curparams.Login;
+                                        newArray[newArray.Length - 1] = curparams.Login;
                                         break;
                                     case CacheName.Passwords:
-                                        a[a.Length - 1] = curparams.Password;
+                                        newArray[newArray.Length - 1] = curparams.Password;
                                         break;
                                     case CacheName.Ports:
-                                        a[a.Length - 1] = curparams.Port.ToString();
+                                        newArray[newArray.Length - 1] = curparams.Port.ToString();
                                         break;
                                 }
-                                this.cache[cn] = a;
+                                this.cache[cn] = newArray;
                             }
                         }
                         // The combo is rebuilt from the Hosts list, so SelectedIndex still maps
