@@ -213,9 +213,9 @@ namespace PlatformTools
 
                     // This clamps each channel to 0..255, because s or v outside 0..1 can push p,
                     // q, t or v out of range.
-                    Func<int, int> x = xx => xx < 0 ? 0 : xx > 0xff ? 0xff : xx;
+                    Func<int, int> toByte = xx => xx < 0 ? 0 : xx > 0xff ? 0xff : xx;
                     // Scaling truncates, so 0.5 gives 127.
-                    return Color.FromArgb(x((int)(r * 0xff)), x((int)(g * 0xff)), x((int)(b * 0xff)));
+                    return Color.FromArgb(toByte((int)(r * 0xff)), toByte((int)(g * 0xff)), toByte((int)(b * 0xff)));
                 }
             }
 

@@ -591,10 +591,10 @@ namespace PlatformTools
             {
                 // With no tabs, the button is neither painted nor hit.
                 if (!base.HitTest(x, y) || Owner.TabCount <= 0) return false;
-                // o is the slant inset at row y: SlopeOffset.X at the top, falling to 0 at the
-                // bottom row. Worked example: with height 29, row 14 gives o = 4.
-                int o = (int)((1.0f - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
-                if (x < SlopeOffset.X - o || x > Bounds.Width - o) return false;
+                // inset is how far the slant reaches in at row y: SlopeOffset.X at the top, falling to 0 at the
+                // bottom row. Worked example: with height 29, row 14 gives inset = 4.
+                int inset = (int)((1.0f - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
+                if (x < SlopeOffset.X - inset || x > Bounds.Width - inset) return false;
                 return true;
             }
 
@@ -751,8 +751,8 @@ namespace PlatformTools
                 if (!base.HitTest(x, y)) return false;
                 // Same inset as the add button, applied to both sides, so the tab is hit only
                 // inside its trapezoid, wider at the bottom.
-                int o = (int)((1.0f - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
-                if (x < o || x > Bounds.Width - o) return false;
+                int inset = (int)((1.0f - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
+                if (x < inset || x > Bounds.Width - inset) return false;
                 return true;
             }
 

@@ -548,8 +548,8 @@ namespace PlatformTools.ext
                                 // The allowed range slides from [0, Width - 8] on the top row to
                                 // [8, Width] on the bottom row, following the parallelogram.
                                 // Example: with a 16 pixel image Width is 32.
-                                int HelperOffset = (int)((1 - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
-                                if (x < SlopeOffset.X - HelperOffset || x > Bounds.Width - HelperOffset)
+                                int inset = (int)((1 - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
+                                if (x < SlopeOffset.X - inset || x > Bounds.Width - inset)
                                         return false;
 
                                 // Даём полную уверенность проверки
@@ -723,8 +723,8 @@ namespace PlatformTools.ext
                                 // SlopeOffset.X, and on the bottom row not at all. Example: with
                                 // Height 30, y 0 allows x from 8 to Width - 8, and y 29 allows 0
                                 // to Width.
-                                int HelperOffset = (int)((1 - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
-                                if (x < HelperOffset || x > Bounds.Width - HelperOffset)
+                                int inset = (int)((1 - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
+                                if (x < inset || x > Bounds.Width - inset)
                                         return false;
 
                                 // Даём полную уверенность проверки
