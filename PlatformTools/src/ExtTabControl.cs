@@ -591,8 +591,8 @@ namespace PlatformTools
             {
                 // With no tabs, the button is neither painted nor hit.
                 if (!base.HitTest(x, y) || Owner.TabCount <= 0) return false;
-                // inset is how far the slant reaches in at row y: SlopeOffset.X at the top, falling to 0 at the
-                // bottom row. Worked example: with height 29, row 14 gives inset = 4.
+                // inset is how far the slant reaches in at row y: SlopeOffset.X at the top, falling
+                // to 0 at the bottom row. Worked example: with height 29, row 14 gives inset = 4.
                 int inset = (int)((1.0f - (float)y / (float)(Bounds.Height - 1)) * SlopeOffset.X);
                 if (x < SlopeOffset.X - inset || x > Bounds.Width - inset) return false;
                 return true;
