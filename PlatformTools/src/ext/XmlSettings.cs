@@ -428,7 +428,7 @@ namespace PlatformTools.ext
             Type typeOfObject = value.GetType();
             // Unwraps Nullable<T> so ChangeType converts to T; a missing value takes the default
             // of the declared type, which is null for Nullable<T>.
-            Func<Type, Type> lambda = t =>
+            Func<Type, Type> underlyingType = t =>
             {
                 if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))
                     t = Nullable.GetUnderlyingType(t);
@@ -438,7 +438,7 @@ namespace PlatformTools.ext
             foreach (FieldInfo field in typeOfObject.GetFields(FIELD_SERACH_MASK))
             {
                 string rawValue = this[path + SEPARATOR_ATTR + field.Name.LowerFirstChar()];
-                Type typeOfField = lambda(field.FieldType);
+                Type typeOfField = underlyingType(field.FieldType);
 
                 if (rawValue != null)
                     field.SetValue(value, Convert.ChangeType(rawValue, typeOfField));
@@ -454,7 +454,7 @@ namespace PlatformTools.ext
                     continue;
 
                 string rawValue = this[path + SEPARATOR_ATTR + property.Name.LowerFirstChar()];
-                Type typeOfField = lambda(property.PropertyType);
+                Type typeOfField = underlyingType(property.PropertyType);
 
                 if (rawValue != null)
                     property.SetValue(value, Convert.ChangeType(rawValue, typeOfField), null);
